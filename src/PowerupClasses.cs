@@ -1,0 +1,204 @@
+using UnityEngine;
+using Holoville.HOTween;
+using Holoville.HOTween.Core;
+
+public class ElbowsPowerup : PowerupBase {
+  /// <summary>
+  /// Raycasts only hit layer 8, which holds the cars.
+  /// </summary>
+  private const int CAR_LAYER_MASK = 1 << 8;
+  
+  private float elbowsRange = 1.5f;
+  private float elbowsForce = 1.5e6f;
+  private RaycastHit[] hits = new RaycastHit[4];
+  private Vector3[] origins = new Vector3[4];
+  private Vector3[] directions = new Vector3[4];
+  private bool[] detection = new bool[4];
+  private GameObject[] elbowsEffect = new GameObject[4];
+  
+  void Start () {
+    base.Start();
+    for (int i = 0; i < 4; i++) {
+      elbowsEffect[i] = (GameObject)GameObject.Instantiate(ss.elbowsEffectPrefab);
+      elbowsEffect[i].SetActiveRecursively(false);
+    }
+  }
+    
+  void Update () {
+    if (cs.disengaged) return;
+    Vector3 f = transform.forward.normalized;
+    Vector3 r = transform.right.normalized;
+    // Rays start 0.3 forward and 0.5 to each side of the car centre and go both ways along the up
+    // axis, so the rays reach cars beside the car in its own frame.
+    Vector3 frontLeft = transform.position + f * 0.3f + r * 0.5f;
+    Vector3 frontRight = transform.position + f * 0.3f - r * 0.5f;
+    origins[0] = frontLeft;
+    origins[1] = frontRight;
+    origins[2] = frontLeft;
+    origins[3] = frontRight;
+    directions[0] = transform.up;
+    directions[1] = transform.up;
+    directions[2] = -transform.up;
+    directions[3] = -transform.up;
+    for (int i = 0; i < 4; i++) {
+      detection[i] =
+        Physics.Raycast(origins[i], directions[i], out hits[i], elbowsRange, CAR_LAYER_MASK);
+    }
+    if (detection[0] || detection[1] || detection[2] || detection[3]) {
+      IsActive();
+      // The AI fires once it has stayed next to a car for exactly driverFireDelay frames in a row;
+      // the counter resets when no car is detected.
+      bool firePhysically = (!cs.isAI && ins.IsFiring()) || (cs.isAI && delayAcc == driverFireDelay);
+      if (firePhysically) {
+        int carsHit = 0;
+        for (int i = 0; i < 4; i++) {
+          if (hits[i].transform) {
+            if (!cs.isAI) {
+              ss.currentConfig.achievements.ElbowedCar(hits[i].transform);
+              // Several rays can hit the same car, so only distinct transforms count toward the
+              // two- and three-car achievements.
+              bool hittingDifferent = true;
+              for (int j = 0; j < i; j++) {
+                if (hits[i].transform == hits[j].transform) {
+                  hittingDifferent = false;  // i hit the same car again
+                }
+              }
+              if (hittingDifferent) {
+                carsHit++;
+              }
+            }
+            Debug.Log("[" + transform.name + "] is ELBOWing [" + hits[i].transform.name + "]");
+            hits[i].rigidbody.AddForceAtPosition((hits[i].point - origins[i]).normalized * elbowsForce, hits[i].point);
+            (hits[i].transform.GetComponent(typeof(FastCollisions)) as FastCollisions).enabled = true;
+            elbowsEffect[i].transform.position = hits[i].point;
+            elbowsEffect[i].SetActiveRecursively(true);
+            elbowsEffect[i].animation.Play("Hit");
+            elbowsEffect[i].audio.Play();
+          }
+          // All four effect objects are destroyed after firing, because the power-up is spent.
+          Destroy(elbowsEffect[i], 2.0f);
+        }
+        // Both checks run, so hitting three cars unlocks both achievements.
+        if (!cs.isAI && carsHit >= 3) {
+          ss.currentConfig.achievements.unlock(Achievement.three_elbows);
+        }
+        if (!cs.isAI && carsHit >= 2) {
+          ss.currentConfig.achievements.unlock(Achievement.two_elbows);
+        }
+        Spent();
+      }
+      delayAcc++;
+    }
+    else {
+      delayAcc = 0;
+      IsInactive();
+    }
+  }
+}
+
+public class JetPowerup : PowerupBase {
+  private static int JET_TIME = 5;
+  private static float JET_SPEEDUP = 1.5f;
+  private float originalPower;
+  
+  private const int SPECTRE_LENGTH = 8;
+  private Transform[] spectres = new Transform[SPECTRE_LENGTH];
+  private Vector3[] positions = new Vector3[SPECTRE_LENGTH];
+  private Quaternion[] rotations = new Quaternion[SPECTRE_LENGTH];
+  private int posCnt = 0;
+  private bool jetting = false;
+  private bool fuelout = false;
+  private float defTrans = 0.5f;
+  
+  void Start () {
+    base.Start();
+    IsActive();
+    for (int i = 0; i < SPECTRE_LENGTH; i++) {
+      spectres[i] = SetupSpectre(cs.transform.position, cs.transform.rotation, cs.driver.car.brand, 0.0f);
+    }
+  }
+  
+  void StartJetting() {
+    for (int i = 0; i < SPECTRE_LENGTH; i++) {
+      spectres[i].transform.position = transform.position;
+      spectres[i].transform.rotation = transform.rotation;
+    }
+    
+    if (!cs.isAI) {
+      runningAudio.Play();
+    }
+  }
+  
+  void FixedUpdate () {
+    if (jetting) {
+      // Fades every trail ghost except the one most recently placed, walking the ring buffer from
+      // the oldest entry.
+      for (int i = (posCnt + 1) % SPECTRE_LENGTH; i != posCnt; i = (i + 1) % SPECTRE_LENGTH) {
+        Color c = spectres[i].renderer.material.color;
+        c.a -= 0.08f;
+        spectres[i].renderer.material.color = c;
+      }
+      
+      // After fuel runs out the new ghost's alpha drops each step, so the trail stops being
+      // refreshed once it reaches zero.
+      if (fuelout) {
+        defTrans -= 0.015f;
+        Color c = spectres[posCnt].renderer.material.color;
+        c.a -= 0.08f;
+        spectres[posCnt].renderer.material.color = c;
+      }
+      
+      if (defTrans > 0f) {
+        spectres[posCnt].transform.position = transform.position;
+        spectres[posCnt].transform.rotation = transform.rotation;
+      
+        spectres[posCnt].renderer.material.color = new Color(1f, 1f, 1f, defTrans);
+      
+        // Ring buffer index: the next step overwrites the oldest ghost.
+        posCnt = (posCnt + 1) % SPECTRE_LENGTH;
+      }
+    }
+  }
+  
+  void Update () {
+    // Firing is accepted only once; an AI car fires the first frame it can.
+    if (jetting) return;
+    bool firePhysically = (!cs.isAI && ins.IsFiring()) || cs.isAI;
+    if (firePhysically) {
+      if (!cs.isAI) {
+        ss.currentConfig.achievements.Jetted();
+      }
+      Jet();
+    }
+  }
+  
+  void OnDestroy() {
+    for (int i = 0; i < SPECTRE_LENGTH; i++) {
+      if (spectres[i] != null) {
+        Destroy(spectres[i].gameObject);
+      }
+    }
+  }
+  
+  private void Jet() {
+    // Saved so FuelOut restores the exact power and not a divided value.
+    originalPower = cs.driver.car.enginePower;
+    
+    cs.driver.car.enginePower *= JET_SPEEDUP;
+    StartJetting();
+    jetting = true;
+    Invoke("FuelOut", JET_TIME);
+  }
+  
+  public void FuelOut() {
+    cs.driver.car.enginePower = originalPower;
+    
+    fuelout = true;
+    if (!cs.isAI) {
+      runningAudio.Stop();
+    }
+    
+    // Waits one more second so the trail can fade before the power-up is removed.
+    Invoke("Spent", 1);
+  }
+}
