@@ -33,7 +33,7 @@ public class Achievements
 	/// </summary>
 	private int achievementNo = Enum.GetValues(typeof(Achievement)).Length;
 	private int trackNo = Enum.GetValues(typeof(Track)).Length;
-	private int carBrandNo = Enum.GetValues(typeof(CarBrand)).Length;
+	private int carBrandNo = Enum.GetValues(typeof(CarBrand)).Length - 1;	// DEFAULT is no brand
 
 	//A param is value of [PlayerPrefs.GetString("All.Achievements", null)]
 	public Achievements (string A)
@@ -518,4 +518,25 @@ public class Achievements
 		return toSave;
 	}
 
+}
+
+/// <summary>
+/// Saved as one character each in enum order (Achievements.ToString); the designer block is
+/// track-major, 6 brands a track in CarBrand order (a track's first, the Beetle's, has no brand
+/// in its name), as Achievements.FinishedRace indexes it.
+/// </summary>
+public enum Achievement
+{
+	win_track1, win_track2, win_track3, win_track4, win_track5, win_track6,
+	win_all_tracks, win_tournament, all_cars_tournament, dominate_tournament, no_powerup_tournament,
+	qualified, tour_minimalist, tourpoints_small_time, tourpoints_big_time,
+	mileage_small_time, mileage_big_time, all_cars_trial, all_cars_all_trials, all_on_the_box,
+	always_the_first, avoid_obstacles, avoid_opponents, last_first, never_passed, total_domination,
+	lap_an_opponent, reverse, two_elbows, three_elbows, all_powerups, torment_master,
+	track1_designer, track1_designer_pickup, track1_designer_trolley, track1_designer_truck, track1_designer_pod, track1_designer_interceptor,
+	track2_designer, track2_designer_pickup, track2_designer_trolley, track2_designer_truck, track2_designer_pod, track2_designer_interceptor,
+	track3_designer, track3_designer_pickup, track3_designer_trolley, track3_designer_truck, track3_designer_pod, track3_designer_interceptor,
+	track4_designer, track4_designer_pickup, track4_designer_trolley, track4_designer_truck, track4_designer_pod, track4_designer_interceptor,
+	track5_designer, track5_designer_pickup, track5_designer_trolley, track5_designer_truck, track5_designer_pod, track5_designer_interceptor,
+	track6_designer, track6_designer_pickup, track6_designer_trolley, track6_designer_truck, track6_designer_pod, track6_designer_interceptor,
 }

@@ -127,9 +127,8 @@ public class CurrentConfig : MonoBehaviour
 
 		_userName = PlayerPrefs.GetString ("All.UserName", "Player");
 			
-		// Default car is read from enum value Aston; the field initializer above is overwritten
-		// here.
-		_car = (CarBrand)PlayerPrefs.GetInt ("All.Car", (int)CarBrand.Aston);
+		// The saved car; the default is the field initializer's Beetle.
+		_car = (CarBrand)PlayerPrefs.GetInt ("All.Car", (int)CarBrand.Beetle);
 		_track = (Track)PlayerPrefs.GetInt ("All.Track", (int)Track.Track1);
 		
 		_opponentsNumber = PlayerPrefs.GetInt ("QuickRace.OpponentNumber", 3);
@@ -494,3 +493,16 @@ public class CurrentConfig : MonoBehaviour
 	}
 
 }
+
+public enum Track { Track1, Track2, Track3, Track4, Track5, Track6 }
+
+public enum BuildType { Lite, Full }
+
+public enum CameraType { Follow }
+
+public enum SteeringMode { IconsHold, Light_tilt, Strong_tilt, Classic, Halves, Buttons_and_tilt }
+
+public enum CarPhysicsMode { Old, New }
+
+/// <summary>Saved as 0 to 2 under "All.Difficulty"; the ghost keys use the names.</summary>
+public enum Difficulty { Easy, Medium, Hard }

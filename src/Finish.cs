@@ -197,7 +197,7 @@ public class Finish
 		}
 		raceFinished = isRaceFinished;
 		
-		if(raceFinished && currentConfig.multiplayerMode == MultiplayerMode.SinglePlayer)
+		if(raceFinished && currentConfig.multiplayerMode == MultiplayerMode.Single)
 		{
 			PerformFinalRanking();
 		}		
@@ -387,3 +387,6 @@ public class Finish
 		}
 	}
 }
+
+/// <summary>None for AI cars and a single player.</summary>
+public enum SplitScreenHalf { None, Lower, Upper }

@@ -20,4 +20,27 @@ public class FpsScript : MonoBehaviour
 	
 	/// <summary>Text for the FPS.</summary>
 	private GUIText fpsText;
+	
+	private void Start()
+	{
+		fpsText = guiText;
+		fpsText.text = KEYS_INFO;
+		timeleft = updateInterval;
+	}
+	
+	private void Update()
+	{
+		timeleft -= Time.deltaTime;
+		// timeScale over the scaled frame time is this frame's rate in real frames per second.
+		accum += Time.timeScale / Time.deltaTime;
+		frames++;
+		
+		if (timeleft <= 0f)
+		{
+			fpsText.text = (accum / frames).ToString("F1") + " FPS\n" + KEYS_INFO;
+			timeleft = updateInterval;
+			accum = 0f;
+			frames = 0;
+		}
+	}
 }

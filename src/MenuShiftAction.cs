@@ -132,3 +132,5 @@ public class MenuShiftAction : ClickableGenericAction {
             base.Update();
     }
 }
+
+public enum MenuShiftMode { Left, Right }

@@ -202,3 +202,209 @@ public class JetPowerup : PowerupBase {
     Invoke("Spent", 1);
   }
 }
+
+public enum PowerupType { None, Elbows, Switcher, Jet, TimeWarp }
+
+/// <summary>
+/// A powerup held by a car, added to it by PowerupPickup. The subclass fires it and calls Spent.
+/// </summary>
+public class PowerupBase : MonoBehaviour {
+  protected StartScript ss;
+  protected CarScript cs;
+  protected InputScript ins;
+  protected int delayAcc = 0;
+  /// <summary>An AI fires after this many frames of chance: its turning reflexes.</summary>
+  protected int driverFireDelay;
+  /// <summary>The player's sound while the powerup runs.</summary>
+  protected AudioSource runningAudio;
+  
+  protected void Start () {
+    cs = GetComponent(typeof(CarScript)) as CarScript;
+    ss = cs.start;
+    ins = cs.ins;
+    if (cs.isAI) {
+      driverFireDelay = cs.driver.turningReflexes;
+    }
+    else {
+      runningAudio = gameObject.AddComponent(typeof(AudioSource)) as AudioSource;
+      runningAudio.loop = true;
+    }
+  }
+  
+  /// <summary>The player's fire button lights up: the powerup can be used now.</summary>
+  protected void IsActive () {
+    if (!cs.isAI) {
+      cs.myHud.PowerupState(true);
+    }
+  }
+  
+  protected void IsInactive () {
+    if (!cs.isAI) {
+      cs.myHud.PowerupState(false);
+    }
+  }
+  
+  /// <summary>The powerup is used up: the car holds none, and this component goes.</summary>
+  public void Spent () {
+    cs.powerup = PowerupType.None;
+    if (!cs.isAI) {
+      cs.myHud.PowerupSpent();
+      if (ss.currentConfig.gameMode == GameMode.Tournament) {
+        ss.currentConfig.tournament.playerUsedPowerup = true;
+      }
+    }
+    if (runningAudio) {
+      Destroy(runningAudio);
+    }
+    Destroy(this);
+  }
+  
+  /// <summary>
+  /// A see-through copy of the car of that brand, made of the ghost car's prefab, mesh and
+  /// material, without its minimap pointer.
+  /// </summary>
+  protected Transform SetupSpectre (Vector3 position, Quaternion rotation, CarBrand brand, float alpha) {
+    GameObject spectre = (GameObject)Instantiate(ss.gs.ghostCarPrefab, position, rotation);
+    spectre.name = "Spectre";
+    spectre.renderer.material = ss.gs.ghostMaterials[(int)brand-1];
+    (spectre.GetComponent(typeof(MeshFilter)) as MeshFilter).mesh = ss.gs.ghostMeshes[(int)brand-1];
+    spectre.transform.localScale = Vector3.one;
+    spectre.transform.FindChild("MinimapPointer").gameObject.SetActiveRecursively(false);
+    spectre.renderer.material.color = new Color(1f, 1f, 1f, alpha);
+    return spectre.transform;
+  }
+}
+
+/// <summary>
+/// Swaps places with the car just ahead: pose, motion and the waypoint progress that goes with the
+/// place. Only a car between the same two crossings of the start line, and neither car on it, so
+/// that the swap neither counts nor loses a lap there.
+/// </summary>
+public class SwitcherPowerup : PowerupBase {
+  void Update () {
+    // A finished AI car stays engaged while it slows down, but has no waypoint.
+    if (cs.disengaged || !cs.activeWp) return;
+    CarScript ahead = CarAhead();
+    if (!ahead) {
+      IsInactive();
+      return;
+    }
+    IsActive();
+    // An AI car switches as soon as there is a car to switch with.
+    if (cs.isAI || ins.IsFiring()) {
+      if (!cs.isAI) {
+        ss.currentConfig.achievements.SwitchedCar(ahead.transform);
+      }
+      Debug.Log("[" + transform.name + "] is SWITCHING with [" + ahead.name + "]");
+      SwitchWith(ahead);
+      Spent();
+    }
+  }
+  
+  private CarScript CarAhead () {
+    CarScript ahead = null;
+    float aheadProgress = Mathf.Infinity;
+    if (cs.onStart) return null;
+    float myProgress = Progress(cs);
+    for (int i = 0; i < ss.carsNo; i++) {
+      CarScript other = ss.gs.otherCarScripts(i);
+      if (other == cs || !other.activeWp || other.onStart
+          || ss.lapRecord[i] != ss.lapRecord[cs.carNumber]
+          || ss.cheatsRecord[i] != ss.cheatsRecord[cs.carNumber]) continue;
+      float p = Progress(other);
+      if (p > myProgress && p < aheadProgress) {
+        ahead = other;
+        aheadProgress = p;
+      }
+    }
+    return ahead;
+  }
+  
+  /// <summary>Waypoint passes so far plus the share of the way from the last to the next.</summary>
+  private float Progress (CarScript car) {
+    int passes = 0;
+    foreach (WaypointScript wp in ss.gs.wpScripts) {
+      passes += wp.checkpoint.lapCount[car.carNumber];
+    }
+    Vector3 prev = car.wps[(car.wpNo + car.wps.Length - 1) % car.wps.Length].transform.position;
+    Vector3 next = car.activeWp.position;
+    return passes + 1f - Mathf.Clamp01(Vector3.Distance(car.transform.position, next) / Vector3.Distance(prev, next));
+  }
+  
+  private void SwitchWith (CarScript other) {
+    Transform a = transform;
+    Transform b = other.transform;
+    Vector3 pos = a.position;
+    Quaternion rot = a.rotation;
+    Vector3 vel = a.rigidbody.velocity;
+    a.position = b.position;
+    a.rotation = b.rotation;
+    a.rigidbody.velocity = b.rigidbody.velocity;
+    b.position = pos;
+    b.rotation = rot;
+    b.rigidbody.velocity = vel;
+    
+    int wpNo = cs.wpNo;
+    cs.wpNo = other.wpNo;
+    other.wpNo = wpNo;
+    Transform wp = cs.activeWp;
+    cs.activeWp = other.activeWp;
+    other.activeWp = wp;
+    Vector3 target = cs.currentTarget;
+    cs.currentTarget = other.currentTarget;
+    other.currentTarget = target;
+    foreach (WaypointScript w in ss.gs.wpScripts) {
+      int[] laps = w.checkpoint.lapCount;
+      int n = laps[cs.carNumber];
+      laps[cs.carNumber] = laps[other.carNumber];
+      laps[other.carNumber] = n;
+    }
+    
+    Destroy(Instantiate(ss.switcherEffectPrefab, a.position, a.rotation), 2.0f);
+    Destroy(Instantiate(ss.switcherEffectPrefab, b.position, b.rotation), 2.0f);
+  }
+}
+
+/// <summary>
+/// Warps time for a few seconds: every other car is held to half its top speed while this car
+/// drives on as before.
+/// </summary>
+public class TimeWarpPowerup : PowerupBase {
+  private const float TIMEWARP_TIME = 4f;
+  private const float SLOWED_SPEED = 0.5f;
+  
+  void Start () {
+    base.Start();
+    IsActive();
+  }
+  
+  void Update () {
+    // Fired once; an AI car fires the first frame it can.
+    if (cs.timewarpOn || cs.disengaged) return;
+    if (cs.isAI || ins.IsFiring()) {
+      cs.timewarpOn = true;
+      if (!cs.isAI) {
+        runningAudio.clip = ss.timewarpRunningClip;
+        runningAudio.Play();
+      }
+      Invoke("WarpOut", TIMEWARP_TIME);
+    }
+  }
+  
+  void FixedUpdate () {
+    if (!cs.timewarpOn) return;
+    for (int i = 0; i < ss.carsNo; i++) {
+      CarScript other = ss.gs.otherCarScripts(i);
+      float slowed = other.driver.car.topSpeed * SLOWED_SPEED;
+      Vector3 v = other.rigidbody.velocity;
+      if (other != cs && v.magnitude > slowed) {
+        other.rigidbody.velocity = v.normalized * slowed;
+      }
+    }
+  }
+  
+  void WarpOut () {
+    cs.timewarpOn = false;
+    Spent();
+  }
+}

@@ -538,3 +538,7 @@ public class StartScript : MonoBehaviour
     }
     
 }
+
+public enum GameMode { QuickRace, Tournament, TimeTrial, Challenge }
+
+public enum MultiplayerMode { Single, SplitScreen }

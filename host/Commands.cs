@@ -1,0 +1,165 @@
+// The host: plays the engine's and the phone's part. It sets the project's settings, builds the
+// scenes (Scenes.Build) and turns a person's commands into touches, keys, axes, tilt and frames.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class Commands
+{
+	public const string FIRST_SCENE = "main_menu_new03";
+	static bool driving;
+	static readonly Dictionary<CarScript, int> steeringFinger = new Dictionary<CarScript, int>();
+
+	/// <summary>The project's settings and the first scene: layers, screen, the prefs file.</summary>
+	public static void Start(string prefsPath)
+	{
+		string[] layers = EngineHost.LayerNames;
+		layers[0] = "Default"; layers[8] = "Car"; layers[9] = "Collisions"; layers[10] = "Terrain";
+		layers[12] = "Menu"; layers[15] = "Obstacle";
+		EngineHost.Reset();
+		EngineHost.SetScreen(480, 800);
+		EngineHost.SceneBuilder = Scenes.Build;
+		EngineHost.PrefsPath = prefsPath;
+		driving = false;
+		steeringFinger.Clear();
+		EngineHost.LoadScene(FIRST_SCENE);
+		Frame();
+	}
+
+	/// <summary>Runs one command line; false once the program should end.</summary>
+	public static bool Execute(string line, TextWriter output)
+	{
+		string[] w = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0 || w[0].StartsWith("#")) return true;
+		switch (w[0]) {
+		case "tap":
+		case "hold":
+			float seconds = w[0] == "hold" ? Number(w[2]) : 0f;
+			int at = w[0] == "hold" ? 3 : 2;
+			Vector2? point = PointOf(w[1], w.Length > at + 1 ? Number(w[at]) : 0.5f, w.Length > at + 1 ? Number(w[at + 1]) : 0.5f);
+			if (point == null) output.WriteLine("no " + w[1] + " on the screen");
+			else Touch(new[] { point.Value }, seconds);
+			break;
+		case "tapat": Touch(new[] { new Vector2(Number(w[1]), Number(w[2])) }, 0f); break;
+		case "fingers":
+			Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+			Touch(Enumerable.Repeat(centre, int.Parse(w[1])).ToArray(), 0f);
+			break;
+		case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Frame(); break;
+		case "axis": EngineHost.SetAxis(w[1], Number(w[2])); break;
+		case "tilt": EngineHost.SetAcceleration(new Vector3(Number(w[1]), Number(w[2]), -1f)); break;
+		case "drive": driving = true; break;
+		case "wait": Run(Number(w[1]), null); break;
+		case "until":
+			string text = string.Join(" ", w.Skip(1).Take(w.Length - 2));
+			if (!Run(Number(w[w.Length - 1]), text)) output.WriteLine("\"" + text + "\" did not show");
+			break;
+		case "screen": ShowScreen(output); break;
+		case "prefs":
+			foreach (KeyValuePair<string, object> p in EngineHost.Prefs.OrderBy(p => p.Key, StringComparer.Ordinal))
+				if (w.Length < 2 || p.Key.StartsWith(w[1])) output.WriteLine(p.Key + " = " + p.Value);
+			break;
+		case "quit": return false;
+		default: output.WriteLine("unknown command: " + w[0]); break;
+		}
+		return !EngineHost.QuitRequested;
+	}
+
+	static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	/// <summary>One frame; the player's hands first, when driving.</summary>
+	public static void Frame()
+	{
+		if (driving) Steer();
+		EngineHost.Frame(EngineHost.FrameTime);
+	}
+
+	/// <summary>Frames for the given game-independent seconds, or until the text shows; false if it never did.</summary>
+	static bool Run(float seconds, string text)
+	{
+		for (float t = 0f; t < seconds && !EngineHost.QuitRequested; t += EngineHost.FrameTime) {
+			if (text != null && Shown().Any(s => s.Contains(text))) return true;
+			Frame();
+		}
+		return text == null || Shown().Any(s => s.Contains(text));
+	}
+
+	/// <summary>Fingers put down for a frame (Began), held for the seconds, then lifted (Ended).</summary>
+	static void Touch(Vector2[] points, float seconds)
+	{
+		EngineHost.SetTouches(points.Select((p, i) => new Touch(i, p, TouchPhase.Began)).ToArray());
+		Frame();
+		for (float t = EngineHost.FrameTime; t < seconds; t += EngineHost.FrameTime) Frame();
+		EngineHost.SetTouches(points.Select((p, i) => new Touch(i, p, TouchPhase.Ended)).ToArray());
+		Frame();
+	}
+
+	/// <summary>A GUITexture's screen rect at fractions fx, fy; other objects their collider's centre through Camera.main.</summary>
+	static Vector2? PointOf(string name, float fx, float fy)
+	{
+		GameObject go = GameObject.Find(name);
+		if (go == null) return null;
+		if (go.guiTexture != null) {
+			Rect r = go.guiTexture.GetScreenRect();
+			return new Vector2(r.x + r.width * fx, r.y + r.height * fy);
+		}
+		Vector3 world = go.collider != null ? go.collider.bounds.center : go.transform.position;
+		Vector3 p = Camera.main.WorldToScreenPoint(world);
+		return new Vector2(p.x, p.y);
+	}
+
+	/// <summary>
+	/// The player's hands: each player car is steered towards its currentTarget by a finger held on its
+	/// input's left or right area (moved only when the side changes).
+	/// </summary>
+	static void Steer()
+	{
+		List<Touch> touches = new List<Touch>();
+		foreach (CarScript cs in Object.FindObjectsOfType(typeof(CarScript))) {
+			if (cs.isAI || cs.ins == null || cs.disengaged) continue;
+			float side = Vector3.Dot(cs.currentTarget - cs.transform.position, cs.transform.right);
+			int wanted = Mathf.Abs(side) < 1f ? -1 : (side < 0f ? 0 : 1);
+			int held;
+			if (!steeringFinger.TryGetValue(cs, out held)) held = -1;
+			if (wanted == held) continue;
+			int finger = cs.ssHalf == SplitScreenHalf.Upper ? 2 : 0;
+			if (held >= 0) touches.Add(new Touch(finger + held, Centre(cs.ins, held), TouchPhase.Ended));
+			if (wanted >= 0) touches.Add(new Touch(finger + wanted, Centre(cs.ins, wanted), TouchPhase.Began));
+			steeringFinger[cs] = wanted;
+		}
+		if (touches.Count > 0) EngineHost.SetTouches(touches.ToArray());
+	}
+
+	static Vector2 Centre(InputScript ins, int side)
+	{
+		Rect r = side == 0 ? ins.leftRect : ins.rightRect;
+		return new Vector2(r.x + r.width / 2f, r.y + r.height / 2f);
+	}
+
+	/// <summary>Every visible text: enabled GUITexts, shown TextMeshes, and what OnGUI drew, with screen rects.</summary>
+	public static List<string> Shown()
+	{
+		List<string> lines = new List<string>();
+		foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText)))
+			if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add(t.text + "  " + Place(t.GetScreenRect()));
+		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)))
+			if (t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text)) lines.Add(t.text + "  (" + t.name + ")");
+		foreach (GUI.Drawn d in GUI.drawn)
+			lines.Add((d.text ?? "[" + d.texture.name + "]") + "  " + Place(d.rect));
+		return lines;
+	}
+
+	static string Place(Rect r) { return string.Format(CultureInfo.InvariantCulture, "@{0:0},{1:0} {2:0}x{3:0}", r.x, r.y, r.width, r.height); }
+
+	static void ShowScreen(TextWriter output)
+	{
+		output.WriteLine("level: " + Application.loadedLevelName);
+		foreach (GUITexture t in Object.FindObjectsOfType(typeof(GUITexture)))
+			if (t.enabled) output.WriteLine("[" + t.name + "]  " + Place(t.GetScreenRect()));
+		foreach (string s in Shown()) output.WriteLine(s);
+	}
+}
