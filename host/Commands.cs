@@ -121,7 +121,7 @@ public static class Commands
 		List<Touch> touches = new List<Touch>();
 		foreach (CarScript cs in Object.FindObjectsOfType(typeof(CarScript))) {
 			if (cs.isAI || cs.ins == null || cs.disengaged) continue;
-			float side = Vector3.Dot(cs.currentTarget - cs.transform.position, cs.transform.right);
+			float side = Vector3.Dot(cs.currentTarget - cs.transform.position, cs.transform.up);	// the car drives along its x, its right-hand side is its y
 			int wanted = Mathf.Abs(side) < 1f ? -1 : (side < 0f ? 0 : 1);
 			int held;
 			if (!steeringFinger.TryGetValue(cs, out held)) held = -1;
@@ -147,10 +147,18 @@ public static class Commands
 		foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText)))
 			if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add(t.text + "  " + Place(t.GetScreenRect()));
 		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)))
-			if (t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text)) lines.Add(t.text + "  (" + t.name + ")");
+			if (t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text) && InView(t.transform.position)) lines.Add(t.text + "  (" + t.name + ")");
 		foreach (GUI.Drawn d in GUI.drawn)
 			lines.Add((d.text ?? "[" + d.texture.name + "]") + "  " + Place(d.rect));
 		return lines;
+	}
+
+	/// <summary>In front of the main camera and inside its view.</summary>
+	static bool InView(Vector3 world)
+	{
+		if (Camera.main == null) return false;
+		Vector3 v = Camera.main.WorldToViewportPoint(world);
+		return v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
 	}
 
 	static string Place(Rect r) { return string.Format(CultureInfo.InvariantCulture, "@{0:0},{1:0} {2:0}x{3:0}", r.x, r.y, r.width, r.height); }

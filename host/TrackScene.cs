@@ -9,8 +9,9 @@ using UnityEngine;
 static class TrackScene
 {
 	public const string AD_PLACEMENT = "gameover";
-	// Quarter turns of radius R; the straights are 2A and 2B long, A growing with the track number.
-	const float R = 15f, B = 15f, ROAD = 12f, WALL_HEIGHT = 2f;
+	// Quarter turns of radius R (wide enough for the AI at its top speed, about 20 m/s); the
+	// straights are 2A and 2B long, A growing with the track number.
+	const float R = 30f, B = 10f, ROAD = 14f, WALL_HEIGHT = 2f;
 	// Where a car's centre rides on its wheels.
 	const float RIDE = 0.3f;
 	const int GRID_SLOTS = 6;
@@ -53,7 +54,7 @@ static class TrackScene
 		Scenes.Sound(elbows, Scenes.Clip("elbows_hit"));
 		EngineHost.MakePrefab(elbows);
 		GameObject switcher = EngineHost.MakePrefab(Scenes.Make("SwitcherEffect", null));
-		GameObject[] obstacles = { Obstacle("Cone", new Vector3(0.6f, 1f, 0.6f), false), Obstacle("Barrier", new Vector3(0.5f, 1f, 2.5f), true) };
+		GameObject[] obstacles = { Obstacle("Cone", new Vector3(0.6f, 1f, 0.6f), 10f, false), Obstacle("Barrier", new Vector3(0.5f, 1f, 2.5f), 500f, true) };
 
 		// Cameras.
 		Camera main = Scenes.Cam("Main Camera", new Vector3(-22f, 8f, 0f), Quaternion.LookRotation(new Vector3(22f, -8f, 0f)), new Rect(0f, 0f, 1f, 1f), true);
@@ -101,6 +102,14 @@ static class TrackScene
 		Wall(walls, "OuterWallWest", new Vector3(-ox, 0f, zc), new Vector3(1f, WALL_HEIGHT, 2f * oz + 1f));
 		Wall(walls, "InnerWallLong", new Vector3(0f, 0f, zc), new Vector3(2f * (A + inner), WALL_HEIGHT, 2f * B));
 		Wall(walls, "InnerWallWide", new Vector3(0f, 0f, zc), new Vector3(2f * A, WALL_HEIGHT, 2f * (B + inner)));
+		// At the corners: a wall across the outer pocket, a block filling the inner one.
+		Vector3[] corners = { new Vector3(A, 0f, R), new Vector3(A, 0f, R + 2f * B), new Vector3(-A, 0f, R + 2f * B), new Vector3(-A, 0f, R) };
+		for (int i = 0; i < 4; i++) {
+			Vector3 diagonal = new Vector3(corners[i].x > 0f ? 1f : -1f, 0f, corners[i].z > zc ? 1f : -1f).normalized;
+			Quaternion across = Along(Vector3.Cross(Vector3.up, diagonal));
+			Wall(walls, "OuterCorner" + i, corners[i] + diagonal * (outer + 0.5f), new Vector3(32f, WALL_HEIGHT, 1f)).rotation = across;
+			Wall(walls, "InnerCorner" + i, corners[i], new Vector3(32f, WALL_HEIGHT, 32f)).rotation = across;
+		}
 		GameObject ground = Scenes.Make("Ground", null, new Vector3(0f, -0.5f, zc));
 		Scenes.Box(ground, new Vector3(2f * ox + 40f, 1f, 2f * oz + 40f), false, LayerMask.NameToLayer("Terrain"));
 
@@ -176,9 +185,11 @@ static class TrackScene
 	/// <summary>Upright, its x axis along the direction.</summary>
 	static Quaternion Along(Vector3 dir) { return Quaternion.LookRotation(Vector3.Cross(dir, Vector3.up), Vector3.up); }
 
-	static void Wall(Transform parent, string name, Vector3 foot, Vector3 size)
+	static Transform Wall(Transform parent, string name, Vector3 foot, Vector3 size)
 	{
-		Scenes.Box(Scenes.Make(name, parent, foot + Vector3.up * (size.y / 2f)), size, false, Scenes.COLLISIONS);
+		GameObject wall = Scenes.Make(name, parent, foot + Vector3.up * (size.y / 2f));
+		Scenes.Box(wall, size, false, Scenes.COLLISIONS);
+		return wall.transform;
 	}
 
 	/// <summary>A grid of "pos" slots in two rows, on the side of the line given by the sign, facing the line.</summary>
@@ -318,14 +329,20 @@ static class TrackScene
 		return wheel.transform;
 	}
 
-	/// <summary>An obstacle: its sound on the root, its body (on the Obstacle layer) standing on the ground below the waypoint.</summary>
-	static GameObject Obstacle(string name, Vector3 size, bool heavy)
+	/// <summary>
+	/// An obstacle: its sound on the root, its body (on the Obstacle layer) standing on the ground
+	/// below the waypoint, a body that cars push away (the AI drives round only "heavy" ones).
+	/// </summary>
+	static GameObject Obstacle(string name, Vector3 size, float mass, bool heavy)
 	{
 		GameObject obstacle = Scenes.Make(name, null);
 		Scenes.Sound(obstacle, Scenes.Clip(name.ToLower() + "_hit"));
 		GameObject body = Scenes.Make(name + "Body", obstacle.transform, new Vector3(0f, size.y / 2f - RIDE, 0f));
 		Scenes.Box(body, size, false, Scenes.OBSTACLE);
 		Scenes.Shape(body, Scenes.Mat(name.ToLower()));
+		Rigidbody rb = body.AddComponent<Rigidbody>();
+		rb.mass = mass;
+		rb.drag = 2f;
 		if (heavy) body.tag = "heavy";
 		return EngineHost.MakePrefab(obstacle);
 	}

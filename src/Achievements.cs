@@ -150,6 +150,8 @@ public class Achievements
 	public void InitRaceSettings (CurrentConfig cc)
 	{
 		currentConfig = cc;
+		lastStanding = Int32.MaxValue; neverPassed = true; wasLastOnce = false;
+		hitObstacle = false; hitOpponent = false;
 		
 		if (cc.gameMode != GameMode.TimeTrial) {
 			switchedCars = new Transform[cc.opponentsNumber + 1];

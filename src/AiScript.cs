@@ -85,6 +85,7 @@ public class AiScript : MonoBehaviour {
 				&& rigidbody.velocity.magnitude < RETRACT_TEST_MAX_SPEED
 			)
 			|| state == AiState.Finished
+			|| state == AiState.Retracting	// counts the retract's length
 		)
 		{
 			stateAccs[0]++;

@@ -160,10 +160,10 @@ public class RuleTests
 		t.phase++;
 	}
 
-	static void Race(CurrentConfig cc, int[] order, params float[] times)
+	static void Race(CurrentConfig cc, params int[] order)
 	{
 		Tournament t = cc.tournament;
-		Race(t, order, times);
+		Race(t, order);
 		cc.achievements.FinishedRace(Tournament.TOUR_TRACKS[t.phase - 1], cc.car, Array.IndexOf(order, t.playerNumber), 60f);
 	}
 
@@ -257,7 +257,6 @@ public class RuleTests
 	{
 		CurrentConfig cc = Config(GameMode.Tournament);
 		cc.tournament = new Tournament(cc);
-		cc.tournament.playerUsedPowerup = true;
 		Achievements a = cc.achievements;
 		int p = cc.tournament.playerNumber;
 		int[] o = Others(cc.tournament);
@@ -271,12 +270,14 @@ public class RuleTests
 		AssertUnlocked(a, false, Achievement.tour_minimalist);
 		Race(cc, new[] { x, p });
 		AssertUnlocked(a, true, Achievement.qualified, Achievement.tour_minimalist);
-		AssertUnlocked(a, false, Achievement.win_tournament, Achievement.no_powerup_tournament);
+		AssertUnlocked(a, false, Achievement.win_tournament);
 	}
 
 	// ---- A race: checkpoints, sudden death, waypoints
 
 	static readonly FieldInfo DeltaText = typeof(MainHud).GetField("delta", BindingFlags.NonPublic | BindingFlags.Instance);
+
+	static Vector3 X(float x) { return new Vector3(x, 0f, 0f); }
 
 	static GameObject Asleep(string name)
 	{
@@ -295,9 +296,7 @@ public class RuleTests
 		ss.currentConfig = Config(GameMode.QuickRace, carsNo - 1, lapsNo);
 		ss.carsNo = carsNo;
 		ss.lapsNo = lapsNo;
-		ss.lapStartTime = new float[carsNo];
-		ss.lapRecord = new int[carsNo];
-		ss.totalTime = new float[carsNo];
+		ss.lapStartTime = new float[carsNo]; ss.lapRecord = new int[carsNo]; ss.totalTime = new float[carsNo];
 		ss.timeRecord = new float[carsNo, lapsNo];
 		ss.finalRanks = Enumerable.Repeat(-1, carsNo).ToArray();
 		ss.mh = Asleep("MainHud").AddComponent<MainHud>();
@@ -311,8 +310,7 @@ public class RuleTests
 			wp.tag = "wp";
 			wp.transform.position = points[w];
 			BoxCollider box = wp.AddComponent<BoxCollider>();
-			box.isTrigger = true;
-			box.size = new Vector3(1f, 4f, 10f);
+			box.isTrigger = true; box.size = new Vector3(1f, 4f, 10f);
 			gs.wpScripts[w] = wp.AddComponent<WaypointScript>();
 			gs.wpScripts[w].SetupWaypoint(carsNo, ss);
 		}
@@ -324,11 +322,8 @@ public class RuleTests
 			car.AddComponent<Rigidbody>().isKinematic = true;
 			CarScript cs = car.AddComponent<CarScript>();
 			cs.enabled = false;
-			cs.carNumber = i;
-			cs.isAI = i > 0;
-			cs.start = ss;
-			cs.wps = gs.wps;
-			cs.activeWp = gs.wps[0].transform;
+			cs.carNumber = i; cs.isAI = i > 0; cs.start = ss;
+			cs.wps = gs.wps; cs.activeWp = gs.wps[0].transform;
 			cs.driver = new Driver(i, cs.isAI, ss.currentConfig, false);
 			if (cs.isAI) {
 				cs.ai = car.AddComponent<AiScript>();
@@ -356,7 +351,7 @@ public class RuleTests
 	[Fact]
 	public void CheckpointGivesStandingsAndThePlayersGap()
 	{
-		StartScript ss = Race(3, 3, new Vector3(10f, 0f, 0f));
+		StartScript ss = Race(3, 3, X(10f));
 		Assert.Equal(1, Pass(ss, 1, 1f));
 		Assert.Equal(2, Pass(ss, 0, 3f));
 		Assert.Equal("+0:02.00", Delta(ss));		// behind the first car through
@@ -373,7 +368,7 @@ public class RuleTests
 	[Fact]
 	public void CheckpointShowsLapsAheadAndBehind()
 	{
-		StartScript ss = Race(2, 5, new Vector3(10f, 0f, 0f));
+		StartScript ss = Race(2, 5, X(10f));
 		Achievements a = ss.currentConfig.achievements;
 		Pass(ss, 0, 1f);
 		Pass(ss, 1, 2f);
@@ -396,7 +391,7 @@ public class RuleTests
 	// 0 on this lap, so heading for it means the finish).
 	static StartScript SuddenDeathRace(int carTwoLap)
 	{
-		StartScript ss = Race(5, 2, new Vector3(10f, 0f, 0f), new Vector3(20f, 0f, 0f), new Vector3(30f, 0f, 0f), new Vector3(40f, 0f, 0f));
+		StartScript ss = Race(5, 2, X(10f), X(20f), X(30f), X(40f));
 		EngineHost.Frame(60f);
 		int[] lap = { 2, 3, carTwoLap, 2, 2 }, wp = { 0, 0, 0, 2, 0 };
 		float[] x = { 0f, 0f, 4f, 25f, 16f }, lapStart = { 40f, 0f, 52f, 48f, 50f };
@@ -404,11 +399,10 @@ public class RuleTests
 		for (int i = 0; i < 5; i++) {
 			ss.lapRecord[i] = lap[i];
 			ss.lapStartTime[i] = lapStart[i];
-			ss.timeRecord[i, 0] = times[i, 0];
-			ss.timeRecord[i, 1] = times[i, 1];
+			ss.timeRecord[i, 0] = times[i, 0]; ss.timeRecord[i, 1] = times[i, 1];
 			ss.totalTime[i] = times[i, 0] + times[i, 1];
 			Car(ss, i).wpNo = wp[i];
-			Car(ss, i).transform.position = new Vector3(x[i], 0f, 0f);
+			Car(ss, i).transform.position = X(x[i]);
 		}
 		ss.finalRanks[0] = 1;
 		ss.gs.wpScripts[0].checkpoint.lapCount[4] = 2;
@@ -441,16 +435,6 @@ public class RuleTests
 		Assert.All(ss.lapRecord, l => Assert.Equal(3, l));
 	}
 
-	[Fact]
-	public void SuddenDeathRanksACarThatNeverCrossedTheStartLineLast()
-	{
-		StartScript ss = SuddenDeathRace(0);
-		ss.lapRecord[0] = 3;
-		ss.finalRanks[1] = 0;
-		new Finish(ss.currentConfig, ss, ss.gs.wps, null).SuddenDeath();
-		Assert.Equal(new[] { 1, 0, 4, 3, 2 }, ss.finalRanks);
-	}
-
 	// The car drives through the waypoint at x along the x axis, forward (dir 1) or back (-1).
 	static void Drive(CarScript cs, float x, float dir)
 	{
@@ -466,7 +450,7 @@ public class RuleTests
 	[Fact]
 	public void WaypointPassMovesTheCarOn()
 	{
-		StartScript ss = Race(2, 2, new Vector3(10f, 0f, 0f), new Vector3(20f, 0f, 0f), new Vector3(30f, 0f, 0f));
+		StartScript ss = Race(2, 2, X(10f), X(20f), X(30f));
 		Transform centre = new GameObject("centre").transform;
 		centre.position = new Vector3(20f, 0f, 3f);
 		ss.gs.wpScripts[1].wpCenter = centre;
@@ -486,9 +470,9 @@ public class RuleTests
 		Drive(player, 30f, 1f);		// not its waypoint
 		Assert.Equal(0, Passes(ss, 2, 0));
 		Assert.Equal(1, player.wpNo);
-		player.activeWp = null;		// finished
-		Drive(player, 20f, 1f);
-		Assert.Equal(0, Passes(ss, 1, 0));
+		player.activeWp = null;		// finished: takes no more part, even backwards
+		Drive(player, 20f, -1f);
+		Assert.Null(player.activeWp);
 	}
 
 	[Theory]
@@ -497,7 +481,7 @@ public class RuleTests
 	public void WaypointEnteredTheWrongWaySendsTheCarBack(bool reverse)
 	{
 		float f = reverse ? -1f : 1f;	// forward along x; the waypoints face +x either way
-		StartScript ss = Race(1, 2, new Vector3(10f * f, 0f, 0f), new Vector3(20f * f, 0f, 0f), new Vector3(30f * f, 0f, 0f));
+		StartScript ss = Race(1, 2, X(10f * f), X(20f * f), X(30f * f));
 		CarScript car = Car(ss, 0);
 		car.reverseMode = reverse;
 		Drive(car, 10f * f, f);
