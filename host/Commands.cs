@@ -118,20 +118,23 @@ public static class Commands
 	/// </summary>
 	static void Steer()
 	{
-		List<Touch> touches = new List<Touch>();
+		List<Touch> touches = new List<Touch>(Input.touches);	// other fingers stay down
+		bool moved = false;
 		foreach (CarScript cs in Object.FindObjectsOfType(typeof(CarScript))) {
-			if (cs.isAI || cs.ins == null || cs.disengaged) continue;
+			if (cs.isAI || cs.ins == null) continue;
 			float side = Vector3.Dot(cs.currentTarget - cs.transform.position, cs.transform.up);	// the car drives along its x, its right-hand side is its y
-			int wanted = Mathf.Abs(side) < 1f ? -1 : (side < 0f ? 0 : 1);
+			int wanted = cs.disengaged || Mathf.Abs(side) < 1f ? -1 : (side < 0f ? 0 : 1);	// hands off a car that is not racing
 			int held;
 			if (!steeringFinger.TryGetValue(cs, out held)) held = -1;
 			if (wanted == held) continue;
 			int finger = cs.ssHalf == SplitScreenHalf.Upper ? 2 : 0;
+			if (held >= 0) touches.RemoveAll(t => t.fingerId == finger + held);
 			if (held >= 0) touches.Add(new Touch(finger + held, Centre(cs.ins, held), TouchPhase.Ended));
 			if (wanted >= 0) touches.Add(new Touch(finger + wanted, Centre(cs.ins, wanted), TouchPhase.Began));
 			steeringFinger[cs] = wanted;
+			moved = true;
 		}
-		if (touches.Count > 0) EngineHost.SetTouches(touches.ToArray());
+		if (moved) EngineHost.SetTouches(touches.ToArray());
 	}
 
 	static Vector2 Centre(InputScript ins, int side)
@@ -147,7 +150,7 @@ public static class Commands
 		foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText)))
 			if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add(t.text + "  " + Place(t.GetScreenRect()));
 		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)))
-			if (t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text) && InView(t.transform.position)) lines.Add(t.text + "  (" + t.name + ")");
+			if (t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text) && InView(t.transform.position)) lines.Add(t.text + "  (" + t.name + ")" + (Vector3.Dot(t.transform.up, Camera.main.transform.up) < 0f ? " upside down" : ""));
 		foreach (GUI.Drawn d in GUI.drawn)
 			lines.Add((d.text ?? "[" + d.texture.name + "]") + "  " + Place(d.rect));
 		return lines;
@@ -166,6 +169,7 @@ public static class Commands
 	static void ShowScreen(TextWriter output)
 	{
 		output.WriteLine("level: " + Application.loadedLevelName);
+		foreach (string url in EngineHost.OpenedUrls) output.WriteLine("opened " + url);
 		foreach (GUITexture t in Object.FindObjectsOfType(typeof(GUITexture)))
 			if (t.enabled) output.WriteLine("[" + t.name + "]  " + Place(t.GetScreenRect()));
 		foreach (string s in Shown()) output.WriteLine(s);

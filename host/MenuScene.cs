@@ -57,8 +57,11 @@ static class MenuScene
 		Button<OpponentNumberAction>(quick, "OpponentsBackButton", -6f, 7f, "<").fwd = false;
 		Scenes.Text(quick, "OpponentNumberDisplay", 0f, 7f, "").gameObject.AddComponent<OpponentNumberDisplay>();
 		Button<OpponentNumberAction>(quick, "OpponentsForwardButton", 6f, 7f, ">").fwd = true;
-		ReverseModeAction reverse = Button<ReverseModeAction>(quick, "ReverseModeButton", -5f, 4f, "Reverse");
-		Scenes.Shape(Scenes.Make("ReverseModeIcon", reverse.transform, new Vector3(8f, 0f, 0f)), Scenes.Mat("reverse_icon"));
+		// Reverse mode: a collider whose rendered children are its icons, which the action turns.
+		GameObject reverse = Scenes.Make("ReverseModeButton", quick, new Vector3(-5f, 4f, 0f));
+		Scenes.Box(reverse, new Vector3(8f, 2f, 0.5f), false, Scenes.MENU_LAYER);
+		reverse.AddComponent<ReverseModeAction>().clickAnimation = false;
+		Scenes.Text(reverse.transform, "ReverseModeIcon", 0f, 0f, "Reverse =>").renderer.sharedMaterial = Scenes.Mat("reverse_icon");
 		Button<TrackingTargetAction>(quick, "TrackingTargetButton", -5f, 1f, "Camera on");
 		Scenes.Text(quick, "TrackingTargetDisplay", 5f, 1f, "").gameObject.AddComponent<TrackingTargetDisplay>();
 		ChosenTrack(quick, -3f);
@@ -73,7 +76,8 @@ static class MenuScene
 		Scenes.Text(trial, "TimeTrialTrackDisplay", 5f, 10f, "").gameObject.AddComponent<TrackDisplay>();
 		ChosenTrack(trial, 5f);
 		Launch<StartTimeTrialAction>(trial, "StartTimeTrialButton", 0f, -7f, "Time trial", loading);
-		Launch<StartOFTrialAction>(trial, "StartOFTrialButton", 0f, -10f, "Race the best ghost", loading);
+		// It greys itself, so its click leaves the colour alone.
+		Launch<StartOFTrialAction>(trial, "StartOFTrialButton", 0f, -10f, "Race the best ghost", loading).clickAnimation = false;
 		Shift(trial, "TimeTrialBackButton", 0f, -14f, "Back", main, MenuShiftMode.Left);
 
 		TriumphManagement triumph = tour.gameObject.AddComponent<TriumphManagement>();
@@ -94,6 +98,60 @@ static class MenuScene
 		Scenes.Text(loading, "LoadingText", 0f, 0f, "Loading...");
 
 		foreach (Transform panel in new Transform[] { quick, trial, tour, car, track, loading }) panel.gameObject.SetActive(false);
+		Sdk(cam, main);
+	}
+
+	/// <summary>
+	/// The SDK's scene objects and two debug scripts. The promo and the dialog have the SDK's own
+	/// buttons; an offer button shows the promo and a dialog button makes a dialog of its prefab.
+	/// </summary>
+	static void Sdk(Camera cam, Transform main)
+	{
+		Scenes.Make("MenuTrackEvent", null).AddComponent<SfTrackEvent>().eventName = "main_menu";
+		SfCompetition leaderboards = Scenes.Make("Leaderboards", null).AddComponent<SfCompetition>();
+		leaderboards.showMode = SfCompetition.ShowMode.Start;
+		leaderboards.actionMode = SfCompetition.ActionMode.ShowLeaderboards;
+		SfCompetition achievements = Scenes.Make("AchievementsBoard", null).AddComponent<SfCompetition>();
+		achievements.showMode = SfCompetition.ShowMode.Start;
+		achievements.actionMode = SfCompetition.ActionMode.ShowAchievements;
+		Scenes.Make("Coins", null).AddComponent<SfVirtualGood>();
+		Scenes.Make("SfDebugState", null).AddComponent<SfDebugState>();
+		Scenes.Make("TestActivityWrapper", null).AddComponent<TestActivityWrapper>();
+		SfStandardDialog rate = Scenes.Make("RateDialog", null).AddComponent<SfStandardDialog>();
+		rate.dialogShowMode = SfStandardDialog.DialogShowMode.Start;
+		rate.title = "Rate the game";
+		rate.description = "Do you like it?";
+
+		// The promo: its own camera (as the main one), its texts and its yes and no before the panels.
+		SfLunaPromo promo = Scenes.Cam("LunaPromo", cam.transform.position, Quaternion.identity, new Rect(0f, 0f, 1f, 1f), false).gameObject.AddComponent<SfLunaPromo>();
+		promo._promoID = "full_game_promo";
+		promo._purchaseID = "full_game";
+		Scenes.Text(promo.transform, "PromoText", 0f, 3f, "Get the full game!").transform.localPosition += Vector3.forward * 20f;
+		promo._yes = SdkPart(promo.transform, "PromoYes", new Vector3(-4f, -1f, 20f), "Buy");
+		promo._no = SdkPart(promo.transform, "PromoNo", new Vector3(4f, -1f, 20f), "No, thanks");
+		SdkButton offer = Plain(main, "OfferButton", -5f, 1f, "Special offer").AddComponent<SdkButton>();
+		offer.target = promo.gameObject;
+		offer.message = "On";
+		offer.argument = true;
+
+		GameObject dialog = Scenes.Make("SfDialog", null, new Vector3(0f, 0f, -10f));
+		dialog.AddComponent<SfDialog>();
+		Scenes.Text(dialog.transform, "DialogText", 0f, -3f, "Leave a rating?");
+		foreach (string answer in new string[] { "Confirm", "Cancel" }) {
+			SdkButton b = SdkPart(dialog.transform, "Dialog" + answer, new Vector3(answer == "Confirm" ? -4f : 4f, -6f, 0f), answer).AddComponent<SdkButton>();
+			b.target = dialog;
+			b.message = "triggerOnSfDialog" + answer;
+		}
+		Plain(main, "DialogButton", 5f, 1f, "Dialog").AddComponent<SdkButton>().target = EngineHost.MakePrefab(dialog);
+	}
+
+	/// <summary>A tappable part of an SDK prefab: a caption with a collider.</summary>
+	static GameObject SdkPart(Transform parent, string name, Vector3 at, string caption)
+	{
+		TextMesh text = Scenes.Text(parent, name, 0f, 0f, caption);
+		text.transform.localPosition = at;
+		Scenes.Box(text.gameObject, new Vector3(4f, 2f, 0.5f), false, 0);
+		return text.gameObject;
 	}
 
 	static Transform Panel(string name) { return Scenes.Make(name, null).transform; }
@@ -121,11 +179,12 @@ static class MenuScene
 	}
 
 	/// <summary>A start button: it shifts to the loading panel, then loads the race.</summary>
-	static void Launch<T>(Transform panel, string name, float x, float y, string caption, Transform loading) where T : RunGameGenericAction
+	static T Launch<T>(Transform panel, string name, float x, float y, string caption, Transform loading) where T : RunGameGenericAction
 	{
 		T start = Button<T>(panel, name, x, y, caption);
 		start.targetMenu = loading;
 		start.mode = MenuShiftMode.Right;
+		return start;
 	}
 
 	/// <summary>The chosen track's thumbnail, its handling and record: TrackManagement's children.</summary>
@@ -141,7 +200,28 @@ static class MenuScene
 		Transform thumbs = Scenes.Make(name, panel, new Vector3(0f, y, 0f)).transform;
 		foreach (Track t in System.Enum.GetValues(typeof(Track))) {
 			string thumb = string.Format(format, t);
-			Scenes.Shape(Scenes.Make(thumb, thumbs), Scenes.Mat(thumb.ToLower()));
+			// The picture is missing art: its name stands in for it, so the shown one reads on the screen.
+			Scenes.Text(thumbs, thumb, 0f, 0f, "[" + thumb + "]").renderer.sharedMaterial = Scenes.Mat(thumb.ToLower());
 		}
+	}
+}
+
+/// <summary>
+/// The SDK's own button (its UI, which the stand-in SDK lacks): a touch on its collider sends its
+/// message, with the argument, to the target; without a message it makes a copy of the target.
+/// </summary>
+class SdkButton : MonoBehaviour
+{
+	public GameObject target;
+	public string message;
+	public bool argument;
+
+	void Update()
+	{
+		RaycastHit hit;
+		if (Input.touchCount == 0 || Input.touches[0].phase != TouchPhase.Began
+			|| !collider.Raycast(Camera.main.ScreenPointToRay(Input.touches[0].position), out hit, float.PositiveInfinity)) return;
+		if (string.IsNullOrEmpty(message)) Instantiate(target);
+		else target.SendMessage(message, argument);
 	}
 }

@@ -157,6 +157,7 @@ static class TrackScene
 		ss.upperMinimapCamera = upperMinimap.transform;
 		ss.lowerHudTransform = lowerHud;
 		ss.upperHudTransform = upperHud;
+		Scenes.Label(null, "FpsText", 0.02f, 0.17f, "", 16).gameObject.AddComponent<FpsScript>();	// the frame rate and the keys
 	}
 
 	/// <summary>The centreline at distance s from the start line: straights of A, 2B, 2A, 2B and A with left quarter turns between.</summary>
@@ -291,7 +292,9 @@ static class TrackScene
 	{
 		GameObject car = Scenes.Make(brand.ToString(), null);
 		car.AddComponent<Rigidbody>().mass = Car.MASS[(int)brand];
-		Scenes.Box(car, new Vector3(2f, 1f, 0.5f), false, Scenes.CAR);
+		// The body stands 1 m from just above the wheel bottoms, so the rays that the AI, elbows
+		// and the wall helper cast 0.3 m above a car's centre meet the other cars.
+		Scenes.Box(car, new Vector3(2f, 1f, 1f), false, Scenes.CAR).center = new Vector3(0f, 0f, 0.25f);
 		CarScript cs = car.AddComponent<CarScript>();
 		cs.frontWheels = new Transform[] { Wheel(car, "WheelFL", 0.6f, -0.45f), Wheel(car, "WheelFR", 0.6f, 0.45f) };
 		cs.rearWheels = new Transform[] { Wheel(car, "WheelRL", -0.6f, -0.45f), Wheel(car, "WheelRR", -0.6f, 0.45f) };

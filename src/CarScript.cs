@@ -380,7 +380,8 @@ public class CarScript : MonoBehaviour {
 		else {													//Player
             disengaged = true;
 	        start.finishAudio.Play();
-            (myCamera.GetComponent(typeof(CarCameraBase)) as CarCameraBase).SetSpectacleWithDelay(2.0f);
+            // Only a camera that follows the car spectates it (none when the camera tracks an AI car).
+            if (myCamera) (myCamera.GetComponent(typeof(CarCameraBase)) as CarCameraBase).SetSpectacleWithDelay(2.0f);
 		}
         activeWp = null;
     }

@@ -263,6 +263,7 @@ public class Finish
 		}
 		
 		if(isFinal) {
+			start.raceFinishTime = Time.time;	// the touch guard of the finish screen counts from here, as in a single race
 			float timeRec = Mathf.Infinity;
 			for(int i = 0; i < carsNo; i++) {
 				for(int j = 0; j < lapsNo; j ++) {

@@ -42,7 +42,7 @@ namespace UnityEngine
 		/// <summary>Game time now: the fixed step's inside a fixed step, else the frame's.</summary>
 		internal static double Now { get { return inFixedStep ? fixedTime : time; } }
 
-		/// <summary>A fresh world: objects dropped (no messages) and equal to null, clocks at zero, no input, prefs empty in memory.</summary>
+		/// <summary>A fresh world: objects dropped (no messages) and equal to null, clocks at zero, the random seed 0, no input, prefs empty in memory.</summary>
 		public static void Reset()
 		{
 			foreach (GameObject go in objects) {
@@ -50,7 +50,7 @@ namespace UnityEngine
 				foreach (Component c in go.components) c.destroyed = true;
 			}
 			objects.Clear(); behaviours.Clear(); destroys.Clear(); invokes.Clear(); routines.Clear();
-			time = fixedTime = realtime = 0; deltaTime = 0f; Time.timeScale = 1f; FrameCount = 0;
+			time = fixedTime = realtime = 0; deltaTime = 0f; Time.timeScale = 1f; FrameCount = 0; Random.seed = 0;
 			loadedLevel = ""; pendingLevel = null; building = inFixedStep = false;
 			QuitRequested = false; OpenedUrls.Clear(); Exceptions.Clear();
 			Input.Clear();
