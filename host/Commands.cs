@@ -128,8 +128,11 @@ public static class Commands
 			if (!steeringFinger.TryGetValue(cs, out held)) held = -1;
 			if (wanted == held) continue;
 			int finger = cs.ssHalf == SplitScreenHalf.Upper ? 2 : 0;
-			if (held >= 0) touches.RemoveAll(t => t.fingerId == finger + held);
-			if (held >= 0) touches.Add(new Touch(finger + held, Centre(cs.ins, held), TouchPhase.Ended));
+			if (held >= 0) {
+				Vector2 at = Centre(cs.ins, held);
+				touches.RemoveAll(t => t.fingerId == finger + held && Vector3.Distance(t.position, at) < 1f);	// a tap's finger stays
+				touches.Add(new Touch(finger + held, at, TouchPhase.Ended));
+			}
 			if (wanted >= 0) touches.Add(new Touch(finger + wanted, Centre(cs.ins, wanted), TouchPhase.Began));
 			steeringFinger[cs] = wanted;
 			moved = true;
@@ -148,7 +151,7 @@ public static class Commands
 	{
 		List<string> lines = new List<string>();
 		foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText)))
-			if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add(t.text + "  " + Place(t.GetScreenRect()));
+			if (t.enabled && !string.IsNullOrEmpty(t.text) && OnScreen(t.GetScreenRect())) lines.Add(t.text + "  " + Place(t.GetScreenRect()));
 		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)))
 			if (t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text) && InView(t.transform.position)) lines.Add(t.text + "  (" + t.name + ")" + (Vector3.Dot(t.transform.up, Camera.main.transform.up) < 0f ? " upside down" : ""));
 		foreach (GUI.Drawn d in GUI.drawn)
@@ -164,6 +167,13 @@ public static class Commands
 		return v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
 	}
 
+	/// <summary>Some of the rect (its size may be negative) is on the screen.</summary>
+	static bool OnScreen(Rect r)
+	{
+		return Mathf.Max(r.x, r.xMax) > 0f && Mathf.Min(r.x, r.xMax) < Screen.width
+			&& Mathf.Max(r.y, r.yMax) > 0f && Mathf.Min(r.y, r.yMax) < Screen.height;
+	}
+
 	static string Place(Rect r) { return string.Format(CultureInfo.InvariantCulture, "@{0:0},{1:0} {2:0}x{3:0}", r.x, r.y, r.width, r.height); }
 
 	static void ShowScreen(TextWriter output)
@@ -171,7 +181,7 @@ public static class Commands
 		output.WriteLine("level: " + Application.loadedLevelName);
 		foreach (string url in EngineHost.OpenedUrls) output.WriteLine("opened " + url);
 		foreach (GUITexture t in Object.FindObjectsOfType(typeof(GUITexture)))
-			if (t.enabled) output.WriteLine("[" + t.name + "]  " + Place(t.GetScreenRect()));
+			if (t.enabled && OnScreen(t.GetScreenRect())) output.WriteLine("[" + t.name + "]  " + Place(t.GetScreenRect()));
 		foreach (string s in Shown()) output.WriteLine(s);
 	}
 }

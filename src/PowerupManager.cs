@@ -52,7 +52,9 @@ public class PowerupPickup : MonoBehaviour {
 			Give(cs, (PowerupType)Random.Range(1, 5));
 		}
 		else if (cs.powerup == PowerupType.TimeWarp && !cs.timewarpOn) {
-			Destroy(cs.GetComponent(typeof(TimeWarpPowerup)));
+			MonoBehaviour warp = (MonoBehaviour)cs.GetComponent(typeof(TimeWarpPowerup));
+			warp.enabled = false;	// gone only at the frame's end: it must not fire before then
+			Destroy(warp);
 			Give(cs, (PowerupType)Random.Range(1, 4));
 			if (!cs.isAI) cs.myHud.TimewarpReplaced(cs.powerup);
 		}

@@ -342,6 +342,20 @@ public class RaceJobTests : IDisposable
 		car.transform.position = other.transform.position + other.transform.up * side + other.transform.right * along;
 	}
 
+	/// <summary>The pickups lying on the track taken away, so that a car's next powerup is the test's.</summary>
+	static void ClearTrack()
+	{
+		foreach (PowerupPickup p in Object.FindObjectsOfType(typeof(PowerupPickup))) p.transform.position = Vector3.up * -100f;
+	}
+
+	/// <summary>An AI car racing without a powerup that meets the condition, once there is one.</summary>
+	static CarScript Free(Func<CarScript, bool> condition)
+	{
+		CarScript free = null;
+		Assert.True(Until(() => (free = Cars.FirstOrDefault(c => c.isAI && !c.disengaged && c.powerup == PowerupType.None && condition(c))) != null, 20f));
+		return free;
+	}
+
 	static string FireIcon { get { return Race.mh.fireButton.guiTexture.enabled ? Race.mh.fireButton.guiTexture.texture.name : null; } }
 
 	[Fact]
@@ -419,6 +433,7 @@ public class RaceJobTests : IDisposable
 		Run("drive");
 
 		// The jet: more power for its time, a trail of see-through copies; then every powerup has been used.
+		ClearTrack();
 		Give(Player, PowerupType.Jet);
 		float power = Player.driver.car.enginePower;
 		Run("tap FireButton");
@@ -427,19 +442,23 @@ public class RaceJobTests : IDisposable
 			.Where(g => g.name == "Spectre" && Vector3.Distance(g.transform.position, Player.transform.position) < 3f).ToArray();
 		Assert.Equal(8, trail.Length);
 		Assert.True(Unlocked(Achievement.all_powerups));
-		Run("wait 6.5");
-		Assert.Equal(power, Player.driver.car.enginePower);
-		Assert.All(trail, g => Assert.True(g == null));
+		JetPowerup jet = Player.GetComponent<JetPowerup>();
+		Assert.True(Until(() => jet == null, 7f));
 		Assert.Null(FireIcon);
+		Assert.Equal(power, Player.driver.car.enginePower);
 
 		// The time warp: every other car held to half its top speed for four seconds.
+		ClearTrack();
 		Give(Player, PowerupType.TimeWarp);
-		Run("tap FireButton", "wait 1");
+		Assert.Equal("timewarp_icon", FireIcon);
+		Run("tap FireButton");
+		Assert.All(trail, g => Assert.True(g == null));		// the jet's trail went with it
 		Assert.True(Player.timewarpOn);
 		Assert.True(Player.audio.isPlaying && Player.audio.clip.name == "timewarp");
-		Assert.All(ai, c => Assert.InRange(c.rigidbody.velocity.magnitude, 0f, c.driver.car.topSpeed * 0.5f + 0.5f));	// one step's push past the hold
-		Run("wait 3.5");
-		Assert.False(Player.timewarpOn);
+		Assert.True(Until(() => ai.All(c => c.rigidbody.velocity.magnitude < c.driver.car.topSpeed * 0.5f + 0.5f), 1f));	// one step's push past the hold
+		Run("wait 3");
+		Assert.True(Player.timewarpOn);
+		Assert.True(Until(() => !Player.timewarpOn, 1.5f));
 		Assert.Null(FireIcon);
 	}
 
@@ -461,18 +480,17 @@ public class RaceJobTests : IDisposable
 		Give(ai[2], PowerupType.Jet);
 		Assert.Equal(PowerupType.Jet, ai[2].powerup);
 		float power = ai[2].driver.car.enginePower;
+		JetPowerup jet = ai[2].GetComponent<JetPowerup>();
 		Run("wait 0.1");
 		Assert.Equal(power * 1.5f, ai[2].driver.car.enginePower, 3);
-		Run("wait 6");
-		Assert.Equal(PowerupType.None, ai[2].powerup);
+		Assert.True(Until(() => jet == null, 7f));
 		Assert.Equal(power, ai[2].driver.car.enginePower);
 
 		// The switcher: at once, with the car just ahead.
 		Run("drive", "wait 3");
 		Func<CarScript, int> passes = c => Race.gs.wpScripts.Sum(w => w.checkpoint.lapCount[c.carNumber]);
-		CarScript last = Cars.First(c => c.isAI && c.powerup == PowerupType.None && !c.onStart && Cars.Any(o => !o.onStart
-			&& Race.lapRecord[o.carNumber] == Race.lapRecord[c.carNumber] && Race.cheatsRecord[o.carNumber] == Race.cheatsRecord[c.carNumber]
-			&& passes(o) > passes(c)));		// one with a car ahead between the same crossings of the line
+		CarScript last = Free(c => !c.onStart && Cars.Any(o => !o.onStart && Race.lapRecord[o.carNumber] == Race.lapRecord[c.carNumber]
+			&& Race.cheatsRecord[o.carNumber] == Race.cheatsRecord[c.carNumber] && passes(o) > passes(c)));	// a car ahead between the same crossings of the line
 		Give(last, PowerupType.Switcher);
 		Assert.Equal(PowerupType.Switcher, last.powerup);
 		Vector3 was = Vector3.zero;
@@ -483,14 +501,22 @@ public class RaceJobTests : IDisposable
 		}, 10f));
 		Assert.Contains(Cars, c => c != last && Vector3.Distance(c.transform.position, was) < 2f);
 
+		// A time warp swapped at a pickup before its first frame is over never fires.
+		CarScript swapper = Free(c => true);
+		Give(swapper, PowerupType.TimeWarp);
+		Object.Instantiate(Race.powerupPrefab, swapper.transform.position, Quaternion.identity);
+		Run("wait 0.1");
+		Assert.NotEqual(PowerupType.TimeWarp, swapper.powerup);
+		Assert.False(swapper.timewarpOn);
+
 		// The time warp: at once; the others, the player too, held to half their top speed.
-		CarScript warper = Cars.First(c => c.isAI && c.powerup == PowerupType.None);
+		CarScript warper = Free(c => true);
+		ClearTrack();
 		Give(warper, PowerupType.TimeWarp);
 		Assert.True(Until(() => Cars.All(c => c == warper || c.rigidbody.velocity.magnitude < c.driver.car.topSpeed * 0.5f + 0.5f), 1f));
-		Run("wait 2");
+		Run("wait 3");
 		Assert.True(warper.timewarpOn);
-		Run("wait 2.5");
-		Assert.False(warper.timewarpOn);
+		Assert.True(Until(() => !warper.timewarpOn, 1.5f));
 		Assert.Equal(PowerupType.None, warper.powerup);
 		Assert.False(Unlocked(Achievement.two_elbows) || Unlocked(Achievement.torment_master) || Unlocked(Achievement.all_powerups));
 	}
@@ -508,23 +534,21 @@ public class RaceJobTests : IDisposable
 			Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
 			Assert.Equal(placed[(int)d], Obstacles.Length);
 		}
-		// On Hard, hands off the wheel: an opponent door to door at the start, an obstacle on the
-		// way, the wall of the first turn; each hit with its sound.
+		// On Hard, from a grid with an obstacle just before the player and an opponent just behind:
+		// back into the opponent, then, hands off the wheel, into the obstacle and the wall of the
+		// first turn; each hit with its sound.
 		Transform obstacle = Obstacles[0].transform.parent;
-		obstacle.position = Player.transform.position + Player.transform.right * 10f;
-		Alongside(Cars.First(c => c.isAI), Player, Player.transform.position.z > 0f ? 1f : -1f, 0f);
-		Run("until GO 5");
-		string dbg = "";
-		for (int k = 0; k < 90; k++) { Commands.Frame(); if (k >= 30) dbg += $"|{Player.transform.position.x:0.0},{Player.transform.position.z:0.00} b{Obstacles[0].transform.position.x:0.0},{Obstacles[0].transform.position.z:0.00},{Obstacles[0].transform.position.y:0.00} n={Obstacles[0].name}"; }
-		Assert.True(false, dbg);
+		obstacle.position = Player.transform.position + Player.transform.right * 1.5f;
+		Alongside(Cars.First(c => c.isAI), Player, 0f, -3f);
+		Run("until GO 5", "hold DownButton 0.5");
 		ColDetect player = Player.GetComponent<ColDetect>();
-		bool carSound = false, obstacleSound = false, wallSound = false;
+		Assert.True(Until(() => player.collCarAudio.isPlaying, 2f));
+		bool obstacleSound = false, wallSound = false;
 		Assert.True(Until(() => {
-			carSound |= player.collCarAudio.isPlaying;
 			obstacleSound |= obstacle.audio.isPlaying;
 			wallSound |= player.collCollAudio.isPlaying;
-			return carSound && obstacleSound && wallSound;
-		}, 10f), carSound + " " + obstacleSound + " " + wallSound + " " + Player.transform.position.x + "," + Player.transform.position.z + " ob " + obstacle.position.x + "," + obstacle.position.z);
+			return obstacleSound && wallSound;
+		}, 10f));
 		Assert.True(Config.achievements.hitObstacle && Config.achievements.hitOpponent);
 		Run("drive", "until Tap 120");
 		Assert.False(Unlocked(Achievement.avoid_obstacles));
@@ -580,14 +604,16 @@ public class RaceJobTests : IDisposable
 	{
 		Start();
 		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
-		// Each car's driver named beside it until the start.
-		Assert.All(Cars, c => Assert.True(Shows(c.driver.name)));
+		// Each car in view has its driver named beside it until the start.
+		CarScript[] inView = Cars.Where(c => Camera.main.WorldToViewportPoint(c.transform.position) is { z: > 0f, x: > 0f and < 0.95f, y: > 0f and < 0.9f }).ToArray();
+		Assert.Contains(Player, inView);
+		Assert.All(inView, c => Assert.True(Shows(c.driver.name)));
 		Run("wait 2");
 		EngineSound engine = Player.GetComponent<EngineSound>();
 		float idle = engine.FAudio.pitch;
 		Assert.All(Cars, c => Assert.True(c.GetComponent<EngineSound>().FAudio.isPlaying && c.engineStartAudio.isPlaying));
 		Run("until GO 5", "wait 1.1");
-		Assert.All(Cars, c => Assert.False(Shows(c.driver.name + "  ")));
+		Assert.All(inView, c => Assert.False(Shows(c.driver.name + "  ")));
 
 		// Racing: the engine note rises with speed; the tyres squeal, smoke and mark the road in the corners.
 		Run("drive");
