@@ -2,7 +2,6 @@
 // tournament, split screen, in-race menu, wrong way and reflip, powerups, obstacles and
 // collisions, cameras, labels and the cars' effects.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -29,7 +28,7 @@ public class RaceJobTests : IDisposable
 	void Run(params string[] lines)
 	{
 		foreach (string line in lines) Commands.Execute(line, output);
-		Assert.True(output.ToString() == "", output.ToString());
+		Assert.Equal("", output.ToString());
 		Assert.Empty(EngineHost.Exceptions);
 	}
 
@@ -38,7 +37,13 @@ public class RaceJobTests : IDisposable
 	{
 		if (prefs.Length > 0) File.WriteAllText(prefsPath, "{" + string.Join(",", prefs) + "}");
 		Commands.Start(prefsPath);
-		Random.seed = int.Parse(Environment.GetEnvironmentVariable("TMPSEED") ?? "0");
+	}
+
+	/// <summary>A quick race started from the menu, then the given commands.</summary>
+	void QuickRace(params string[] then)
+	{
+		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton");
+		Run(then);
 	}
 
 	static bool Shows(string text) { return Commands.Shown().Any(s => s.Contains(text)); }
@@ -72,9 +77,9 @@ public class RaceJobTests : IDisposable
 	// ---- Tournament
 
 	[Fact]
-	public void TournamentOverviewRaceStandingsAndNextPhaseAfterARestart()
+	public void TournamentOverviewRaceStandingsSavedAndReadBack()
 	{
-		Start("\"All.Car\": \"i:5\"");		// the Pod
+		Start();
 		Run("tap TournamentButton", "wait 2", "tap StartTournamentButton", "wait 2.5");
 		Tournament tour = Config.tournament;
 		Assert.Equal("track1", Application.loadedLevelName);
@@ -108,13 +113,19 @@ public class RaceJobTests : IDisposable
 		string saved = (string)EngineHost.Prefs["All.Tournament"];
 		Assert.StartsWith("1#" + tour.playerNumber + "#", saved);
 
-		// The host starts again: the saved tournament's next phase is on its track with the top five.
+		// The host starts again and reads the tournament back.
 		Start();
 		Assert.Equal(saved, Config.tournament.ToString());
-		string[] top = Config.tournament.DriverStanding().Take(5).Select(d => Config.tournament.drivers[d].name).ToArray();
+		Assert.StartsWith("The Tournament standing after 1 race:", GameObject.Find("TournamentStandingDisplay").GetComponent<TextMesh>().text);
+	}
+
+	[Fact]
+	public void TournamentNextPhaseRunsOnItsTrackWithTheTopOfTheStanding()
+	{
+		Start(Tournament(1, 2, 6, 3, 8, 2, 10, 1));		// the player second after one race
 		Run("tap TournamentButton", "wait 2", "tap NextPhaseButton", "wait 3", "fingers 2", "until GO 5");
 		Assert.Equal("track2", Application.loadedLevelName);
-		Assert.Equal(top, Cars.Select(c => c.driver.name));
+		Assert.Equal(new[] { "Nitro", "Player", "Ace", "Blaze", "Flash" }, Cars.Select(c => c.driver.name));
 		Assert.True(Shows("1/3"));
 	}
 
@@ -194,7 +205,7 @@ public class RaceJobTests : IDisposable
 	public void InRaceMenuPausesResumesRestartsAndExits()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until GO 10", "drive", "wait 2");
+		QuickRace("until GO 10", "drive", "wait 2");
 		Assert.InRange(CameraDistance, 5f, 15f);
 
 		// The pause button: the four-button menu, time stands, the camera circles the car.
@@ -237,7 +248,7 @@ public class RaceJobTests : IDisposable
 		Run("until GO 10", "tap PauseButton", "tap BigInGameMenu 0.5 0.5", "wait 1");
 		Assert.Equal("main_menu_new03", Application.loadedLevelName);
 		Assert.Equal(1f, Time.timeScale);
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until GO 10", "tap PauseButton", "key Escape", "wait 1");
+		QuickRace("until GO 10", "tap PauseButton", "key Escape", "wait 1");
 		Assert.Equal("main_menu_new03", Application.loadedLevelName);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(Shows("Quick race"));
@@ -262,7 +273,7 @@ public class RaceJobTests : IDisposable
 
 	static bool FacesItsTarget(CarScript car) { return Vector3.Dot(car.currentTarget - car.transform.position, car.transform.right) > 0f; }
 
-	/// <summary>On its wheels: its up axis (z) within some 25 degrees of the vertical (a reflip may leave it pitched, and the plain physics only turns cars about the vertical).</summary>
+	/// <summary>On its wheels, within some 25 degrees (a reflip may pitch it; the plain physics turns cars only about the vertical).</summary>
 	static bool Upright(CarScript car) { return Vector3.Dot(car.transform.forward, Vector3.up) > 0.9f; }
 
 	/// <summary>A U-turn from the grid (the first straight runs along +x), towards the side with more room.</summary>
@@ -272,7 +283,7 @@ public class RaceJobTests : IDisposable
 	public void ReflipButtonShowsWhenFacingAwayAndTurnsTheCarBack()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until GO 10");
+		QuickRace("until GO 10");
 		GameObject reflip = GameObject.Find("ReflipButton");
 		Assert.False(reflip.guiTexture.enabled);
 		Run(UTurn, "wait 0.5");
@@ -288,7 +299,7 @@ public class RaceJobTests : IDisposable
 	public void NoReflipOnHardNorInATimeTrial()
 	{
 		Start("\"All.Difficulty\": \"i:2\"");
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until GO 10");
+		QuickRace("until GO 10");
 		Run(UTurn, "wait 0.5");
 		Assert.False(FacesItsTarget(Player));
 		Assert.False(Config.reflipEnabled);
@@ -306,7 +317,7 @@ public class RaceJobTests : IDisposable
 	public void CarOnItsRoofIsPutBackOnTheRoad()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until GO 10", "wait 3");
+		QuickRace("until GO 10", "wait 3");
 		CarScript car = Cars.First(c => c.isAI);
 		car.transform.Rotate(Vector3.right, 180f);		// rolled over: its wheels up
 		Assert.False(Upright(car));
@@ -362,7 +373,7 @@ public class RaceJobTests : IDisposable
 	public void PowerupsAreSpawnedAndPickedUpButNotInTimeTrials()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
+		QuickRace("until Get ready! 5", "wait 0.1");
 		Assert.Empty(Object.FindObjectsOfType(typeof(PowerupPickup)));
 		Run("until GO 5", "drive", "wait 1");
 		PowerupPickup spawned = (PowerupPickup)Object.FindObjectOfType(typeof(PowerupPickup));
@@ -382,7 +393,7 @@ public class RaceJobTests : IDisposable
 	public void PlayerFiresEachPowerupWithTheFireButton()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
+		QuickRace("until Get ready! 5", "wait 0.1");
 		// Picked up during the countdown: a time warp, swapped at the next pickup, which can't be replaced.
 		Give(Player, PowerupType.TimeWarp);
 		Assert.Equal("timewarp_icon", FireIcon);
@@ -407,7 +418,7 @@ public class RaceJobTests : IDisposable
 		Assert.Null(FireIcon);
 		Assert.Equal(PowerupType.None, Player.powerup);
 		Assert.True(Unlocked(Achievement.two_elbows) && Unlocked(Achievement.three_elbows));
-		Assert.All(ai, c => Assert.True(Mathf.Abs(Vector3.Dot(c.transform.position - Player.transform.position, Player.transform.up)) > 1.65f));	// shoved off (the trolley weighs 10 t)
+		Assert.All(ai, c => Assert.True(Mathf.Abs(Vector3.Dot(c.transform.position - Player.transform.position, Player.transform.up)) > 1.65f));	// shoved (a trolley: 10 t)
 		Assert.True(GameObject.Find("ElbowsEffect(Clone)").audio.isPlaying);
 
 		// The switcher, with hands off the wheel till the wall of the first turn: places with the first
@@ -466,7 +477,7 @@ public class RaceJobTests : IDisposable
 	public void AiCarsFireEachPowerup()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
+		QuickRace("until Get ready! 5", "wait 0.1");
 		CarScript[] ai = Cars.Where(c => c.isAI).ToArray();
 		// Elbows: a car alongside at the start is shoved once its turning reflexes allow.
 		Give(ai[0], PowerupType.Elbows);
@@ -531,7 +542,7 @@ public class RaceJobTests : IDisposable
 		int[] placed = { 0, 1, 3 };
 		foreach (Difficulty d in Enum.GetValues(typeof(Difficulty))) {
 			Start("\"All.Difficulty\": \"i:" + (int)d + "\"");
-			Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
+			QuickRace("until Get ready! 5", "wait 0.1");
 			Assert.Equal(placed[(int)d], Obstacles.Length);
 		}
 		// On Hard, from a grid with an obstacle just before the player and an opponent just behind:
@@ -558,7 +569,7 @@ public class RaceJobTests : IDisposable
 	public void AiCarsPassAndBackAway()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
+		QuickRace("until Get ready! 5", "wait 0.1");
 		CarScript[] ai = Cars.Where(c => c.isAI).ToArray();
 		// One car before the grid on the middle of the road, a barrier eighteen metres on; another nose to the outer wall.
 		ai[0].transform.position = new Vector3(-2f, ai[0].transform.position.y, 0f);
@@ -582,7 +593,7 @@ public class RaceJobTests : IDisposable
 	public void CameraFollowsTheCarThenCirclesItAfterTheFinish()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until GO 10", "drive", "wait 3");
+		QuickRace("until GO 10", "drive", "wait 3");
 		Transform cam = Camera.main.transform;
 		Assert.IsType<FollowCamera>(Camera.main.GetComponent<CarCameraBase>());
 		Assert.InRange(CameraDistance, 5f, 15f);
@@ -603,7 +614,7 @@ public class RaceJobTests : IDisposable
 	public void LabelsInTheCountdownThenSkidmarksSmokeAndEngineSound()
 	{
 		Start();
-		Run("tap QuickRaceButton", "wait 2", "tap StartQuickRaceButton", "until Get ready! 5", "wait 0.1");
+		QuickRace("until Get ready! 5", "wait 0.1");
 		// Each car in view has its driver named beside it until the start.
 		CarScript[] inView = Cars.Where(c => Camera.main.WorldToViewportPoint(c.transform.position) is { z: > 0f, x: > 0f and < 0.95f, y: > 0f and < 0.9f }).ToArray();
 		Assert.Contains(Player, inView);
