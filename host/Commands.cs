@@ -14,15 +14,21 @@ public static class Commands
 	static bool driving;
 	static readonly Dictionary<CarScript, int> steeringFinger = new Dictionary<CarScript, int>();
 
-	/// <summary>The project's settings and the first scene: layers, screen, the prefs file.</summary>
-	public static void Start(string prefsPath)
+	/// <summary>The project's settings: layer names, the screen, the scenes.</summary>
+	public static void ProjectSettings()
 	{
 		string[] layers = EngineHost.LayerNames;
 		layers[0] = "Default"; layers[8] = "Car"; layers[9] = "Collisions"; layers[10] = "Terrain";
 		layers[12] = "Menu"; layers[15] = "Obstacle";
-		EngineHost.Reset();
 		EngineHost.SetScreen(480, 800);
 		EngineHost.SceneBuilder = Scenes.Build;
+	}
+
+	/// <summary>The project's settings and the first scene, with the prefs file.</summary>
+	public static void Start(string prefsPath)
+	{
+		EngineHost.Reset();
+		ProjectSettings();
 		EngineHost.PrefsPath = prefsPath;
 		driving = false;
 		steeringFinger.Clear();

@@ -13,6 +13,7 @@ public class RuleTests
 	{
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		EngineHost.Reset();
+		Commands.ProjectSettings();	// the layer names, before a script's static fields read them
 	}
 
 	// The config as the menu's holder makes it, from the prefs, set for a race as StartScript sets it.
