@@ -7,17 +7,12 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class MenuTests : IDisposable
+public class MenuTests : HostTests
 {
-	readonly string prefsPath = Path.Combine(Path.GetTempPath(), "menutests-" + Guid.NewGuid() + ".prefs");
-
 	public MenuTests()
 	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		Commands.Start(null);
 	}
-
-	public void Dispose() { File.Delete(prefsPath); }
 
 	static string Run(params string[] lines)
 	{

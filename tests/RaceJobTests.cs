@@ -10,17 +10,9 @@ using Xunit;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
-public class RaceJobTests : IDisposable
+public class RaceJobTests : HostTests
 {
 	readonly StringWriter output = new StringWriter();
-	readonly string prefsPath = Path.Combine(Path.GetTempPath(), "racejobs-" + Guid.NewGuid().ToString("N") + ".prefs");
-
-	public RaceJobTests()
-	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-	}
-
-	public void Dispose() { File.Delete(prefsPath); }
 
 	// ---- The host's hands and eyes
 

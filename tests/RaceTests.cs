@@ -10,21 +10,9 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class RaceTests : IDisposable
+public class RaceTests : HostTests
 {
 	readonly StringWriter output = new StringWriter();
-	readonly string prefsFile = Path.Combine(Path.GetTempPath(), "racetests-" + Guid.NewGuid().ToString("N") + ".prefs");
-
-	public RaceTests()
-	{
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-		UnityEngine.Random.seed = 0;	// as a fresh start of the host
-	}
-
-	public void Dispose()
-	{
-		File.Delete(prefsFile);
-	}
 
 	void Run(params string[] lines)
 	{
@@ -45,10 +33,10 @@ public class RaceTests : IDisposable
 	/// <summary>The menu, with the steering mode saved as the phone's settings would hold it.</summary>
 	void StartWith(SteeringMode mode)
 	{
-		Commands.Start(prefsFile);
+		Commands.Start(prefsPath);
 		PlayerPrefs.SetInt("All.SteeringMode", (int)mode);
 		PlayerPrefs.Save();
-		Commands.Start(prefsFile);
+		Commands.Start(prefsPath);
 	}
 
 	/// <summary>From the menu's quick race panel to the start, with fewer opponents than the default three.</summary>
@@ -275,12 +263,12 @@ public class RaceTests : IDisposable
 	[Fact]
 	public void FinishSavesAchievementsAndMileage()
 	{
-		Commands.Start(prefsFile);
+		Commands.Start(prefsPath);
 		DrivenRace();
 		StartScript start = Race();
 		bool won = start.finalRanks[0] == Player().carNumber, clean = !Config().achievements.hitObstacle;
 
-		Commands.Start(prefsFile);	// the next launch reads them back
+		Commands.Start(prefsPath);	// the next launch reads them back
 		Achievements a = Config().achievements;
 		Assert.Equal(2, a.mileageLaps);		// the lap counted on the line and the finished race
 		Assert.Equal(won, a.isUnlocked(Achievement.win_track1));

@@ -13,7 +13,7 @@ namespace UnityEngine
 		public static Action<string> SceneBuilder;
 		/// <summary>The names of layers 0..31 (the project's settings), read by LayerMask.NameToLayer.</summary>
 		public static readonly string[] LayerNames = new string[32];
-		/// <summary>Real seconds per frame in Advance.</summary>
+		/// <summary>Real seconds per frame of the host's frames.</summary>
 		public static float FrameTime = 1f / 30f;
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested;
@@ -72,13 +72,6 @@ namespace UnityEngine
 		public static void SetAxis(string axisName, float value) { Input.axes[axisName] = value; }
 		public static void SetAcceleration(Vector3 acceleration) { Input.acceleration = acceleration; }
 
-		/// <summary>The phone pausing (true) or resuming (false) the app: OnApplicationPause to every script on an active object.</summary>
-		public static void ApplicationPause(bool paused)
-		{
-			foreach (MonoBehaviour b in behaviours.ToArray())
-				if (!b.destroyed && b.gameObject.activeInHierarchy) Send(b, "OnApplicationPause", paused);
-		}
-
 		/// <summary>
 		/// Loads a scene now: destroys the roots not kept by DontDestroyOnLoad, runs SceneBuilder (what it
 		/// makes stays asleep), then wakes the scene: Awake and OnEnable; Start comes in the next frame.
@@ -107,12 +100,6 @@ namespace UnityEngine
 			foreach (Component c in go.components) if (c is MonoBehaviour) behaviours.Remove((MonoBehaviour)c);
 			foreach (Transform child in go.transform.children) MakePrefab(child.gameObject);
 			return go;
-		}
-
-		/// <summary>Runs frames of FrameTime real seconds until the given real seconds have passed.</summary>
-		public static void Advance(float seconds)
-		{
-			for (int i = (int)Math.Ceiling(seconds / FrameTime - 1e-6); i > 0; i--) Frame(FrameTime);
 		}
 
 		/// <summary>
