@@ -191,7 +191,8 @@ public class JetPowerup : PowerupBase {
   }
   
   public void FuelOut() {
-    cs.driver.car.enginePower = originalPower;
+    // A jet never fired has not changed the power.
+    if (jetting) cs.driver.car.enginePower = originalPower;
     
     fuelout = true;
     if (!cs.isAI) {

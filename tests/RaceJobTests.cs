@@ -151,6 +151,19 @@ public class RaceJobTests : HostTests
 		Assert.False(Shows("You have unlocked"));
 	}
 
+	[Fact]
+	public void JetHeldUnfiredAtATournamentFinishLeavesTheCarItsPowerForTheNextPhase()
+	{
+		Start(Tournament(3, 0, 40, 12, 8, 6, 4, 3));		// the player leading before the fourth race
+		Run("tap TournamentButton", "wait 2", "tap NextPhaseButton", "wait 3", "fingers 2", "until Get ready! 5", "wait 0.1");
+		Give(Player, PowerupType.Jet);
+		Run("until GO 5", "drive", "until Tap 300", "tapat 240 400", "wait 2");
+		Run("key Menu", "wait 1", "tap TournamentButton", "wait 2", "tap NextPhaseButton", "wait 3", "fingers 2", "until GO 5");
+		Assert.Equal(Car.ENGINE[(int)Player.driver.car.brand], Player.driver.car.enginePower);
+		Run("drive", "until Tap 300");
+		Assert.Equal("track5", Application.loadedLevelName);
+	}
+
 	// ---- Split screen
 
 	[Fact]
