@@ -12,14 +12,17 @@ public static class Commands
 {
 	public const string FIRST_SCENE = "main_menu_new03";
 	static bool driving;
-	static readonly Dictionary<CarScript, int> steeringFinger = new Dictionary<CarScript, int>();
+	/// <summary>A GUITexture's colour that leaves its texture as it is.</summary>
+	static readonly Color PLAIN_IMAGE = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+	/// <summary>Each steered car's finger: the side it holds (0 left, 1 right) and its id.</summary>
+	static readonly Dictionary<CarScript, (int side, int id)> steeringFinger = new Dictionary<CarScript, (int side, int id)>();
 
 	/// <summary>The project's settings: layer names, the screen, the scenes.</summary>
 	public static void ProjectSettings()
 	{
 		string[] layers = EngineHost.LayerNames;
 		layers[0] = "Default"; layers[8] = "Car"; layers[9] = "Collisions"; layers[10] = "Terrain";
-		layers[12] = "Menu"; layers[15] = "Obstacle";
+		layers[12] = "Menu"; layers[13] = "UpperLabels"; layers[14] = "LowerLabels"; layers[15] = "Obstacle";
 		EngineHost.SetScreen(480, 800);
 		EngineHost.SceneBuilder = Scenes.Build;
 	}
@@ -69,7 +72,7 @@ public static class Commands
 			foreach (KeyValuePair<string, object> p in EngineHost.Prefs.OrderBy(p => p.Key, StringComparer.Ordinal))
 				if (w.Length < 2 || p.Key.StartsWith(w[1])) output.WriteLine(p.Key + " = " + p.Value);
 			break;
-		case "quit": return false;
+		case "quit": PlayerPrefs.Save(); return false;	// closing the app writes the prefs
 		default: output.WriteLine("unknown command: " + w[0]); break;
 		}
 		return !EngineHost.QuitRequested;
@@ -94,14 +97,28 @@ public static class Commands
 		return text == null || Shown().Any(s => s.Contains(text));
 	}
 
-	/// <summary>Fingers put down for a frame (Began), held for the seconds, then lifted (Ended).</summary>
+	/// <summary>
+	/// Fingers put down beside those already down (Began), held for the seconds, then lifted (Ended);
+	/// the other fingers stay.
+	/// </summary>
 	static void Touch(Vector2[] points, float seconds)
 	{
-		EngineHost.SetTouches(points.Select((p, i) => new Touch(i, p, TouchPhase.Began)).ToArray());
+		List<Touch> touches = new List<Touch>(Input.touches);
+		int[] ids = points.Select(p => FreeFinger(touches, p)).ToArray();
+		EngineHost.SetTouches(touches.ToArray());
 		Frame();
 		for (float t = EngineHost.FrameTime; t < seconds; t += EngineHost.FrameTime) Frame();
-		EngineHost.SetTouches(points.Select((p, i) => new Touch(i, p, TouchPhase.Ended)).ToArray());
+		EngineHost.SetTouches(Input.touches.Select(t => ids.Contains(t.fingerId) ? new Touch(t.fingerId, t.position, TouchPhase.Ended) : t).ToArray());
 		Frame();
+	}
+
+	/// <summary>A new finger put down at the point, with the lowest id not in use, as the phone numbers them.</summary>
+	static int FreeFinger(List<Touch> touches, Vector2 at)
+	{
+		int id = 0;
+		while (touches.Any(t => t.fingerId == id)) id++;
+		touches.Add(new Touch(id, at, TouchPhase.Began));
+		return id;
 	}
 
 	/// <summary>A GUITexture's screen rect at fractions fx, fy; other objects their collider's centre through Camera.main.</summary>
@@ -109,41 +126,50 @@ public static class Commands
 	{
 		GameObject go = GameObject.Find(name);
 		if (go == null) return null;
+		Vector3 p;
 		if (go.guiTexture != null) {
 			Rect r = go.guiTexture.GetScreenRect();
-			return new Vector2(r.x + r.width * fx, r.y + r.height * fy);
+			p = new Vector3(r.x + r.width * fx, r.y + r.height * fy, 1f);
+		} else {
+			Vector3 world = go.collider != null ? go.collider.bounds.center : go.transform.position;
+			p = Camera.main.WorldToScreenPoint(world);
 		}
-		Vector3 world = go.collider != null ? go.collider.bounds.center : go.transform.position;
-		Vector3 p = Camera.main.WorldToScreenPoint(world);
+		if (p.z <= 0f || p.x < 0f || p.x >= Screen.width || p.y < 0f || p.y >= Screen.height) return null;	// off the screen
 		return new Vector2(p.x, p.y);
 	}
 
 	/// <summary>
 	/// The player's hands: each player car is steered towards its currentTarget by a finger held on its
-	/// input's left or right area (moved only when the side changes).
+	/// input's left or right area (moved only when the side changes); a car that is gone lets go.
 	/// </summary>
 	static void Steer()
 	{
 		List<Touch> touches = new List<Touch>(Input.touches);	// other fingers stay down
 		bool moved = false;
+		foreach (CarScript gone in steeringFinger.Keys.Where(c => c == null).ToList()) {
+			Lift(touches, steeringFinger[gone].id);
+			steeringFinger.Remove(gone);
+			moved = true;
+		}
 		foreach (CarScript cs in Object.FindObjectsOfType(typeof(CarScript))) {
 			if (cs.isAI || cs.ins == null) continue;
 			float side = Vector3.Dot(cs.currentTarget - cs.transform.position, cs.transform.up);	// the car drives along its x, its right-hand side is its y
 			int wanted = cs.disengaged || Mathf.Abs(side) < 1f ? -1 : (side < 0f ? 0 : 1);	// hands off a car that is not racing
-			int held;
-			if (!steeringFinger.TryGetValue(cs, out held)) held = -1;
-			if (wanted == held) continue;
-			int finger = cs.ssHalf == SplitScreenHalf.Upper ? 2 : 0;
-			if (held >= 0) {
-				Vector2 at = Centre(cs.ins, held);
-				touches.RemoveAll(t => t.fingerId == finger + held && Vector3.Distance(t.position, at) < 1f);	// a tap's finger stays
-				touches.Add(new Touch(finger + held, at, TouchPhase.Ended));
-			}
-			if (wanted >= 0) touches.Add(new Touch(finger + wanted, Centre(cs.ins, wanted), TouchPhase.Began));
-			steeringFinger[cs] = wanted;
+			(int side, int id) held;
+			if (!steeringFinger.TryGetValue(cs, out held)) held = (-1, -1);
+			if (wanted == held.side) continue;
+			if (held.side >= 0) Lift(touches, held.id);
+			if (wanted >= 0) steeringFinger[cs] = (wanted, FreeFinger(touches, Centre(cs.ins, wanted)));
+			else steeringFinger.Remove(cs);
 			moved = true;
 		}
 		if (moved) EngineHost.SetTouches(touches.ToArray());
+	}
+
+	static void Lift(List<Touch> touches, int id)
+	{
+		int i = touches.FindIndex(t => t.fingerId == id);
+		if (i >= 0) touches[i] = new Touch(id, touches[i].position, TouchPhase.Ended);
 	}
 
 	static Vector2 Centre(InputScript ins, int side)
@@ -158,19 +184,32 @@ public static class Commands
 		List<string> lines = new List<string>();
 		foreach (GUIText t in Object.FindObjectsOfType(typeof(GUIText)))
 			if (t.enabled && !string.IsNullOrEmpty(t.text) && OnScreen(t.GetScreenRect())) lines.Add(t.text + "  " + Place(t.GetScreenRect()));
-		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)))
-			if (t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text) && InView(t.transform.position)) lines.Add(t.text + "  (" + t.name + ")" + (Vector3.Dot(t.transform.up, Camera.main.transform.up) < 0f ? " upside down" : ""));
+		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh))) {
+			Camera shownBy = t.renderer != null && t.renderer.enabled && !string.IsNullOrEmpty(t.text) ? ShownBy(t.gameObject) : null;
+			if (shownBy != null) lines.Add(t.text + "  (" + t.name + ")" + (Vector3.Dot(t.transform.up, shownBy.transform.up) < 0f ? " upside down" : ""));
+		}
 		foreach (GUI.Drawn d in GUI.drawn)
-			lines.Add((d.text ?? "[" + d.texture.name + "]") + "  " + Place(d.rect));
+			lines.Add((d.text ?? "[" + d.texture.name + "]" + Tint(d.color, Color.white)) + "  " + Place(d.rect));
 		return lines;
 	}
 
-	/// <summary>In front of the main camera and inside its view.</summary>
-	static bool InView(Vector3 world)
+	/// <summary>The camera that shows the object: the nearest enabled one that shows its layer and has it in front and inside its view (in split screen, the half's own).</summary>
+	static Camera ShownBy(GameObject go)
 	{
-		if (Camera.main == null) return false;
-		Vector3 v = Camera.main.WorldToViewportPoint(world);
-		return v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
+		Camera shownBy = null;
+		Vector3 world = go.transform.position;
+		foreach (Camera c in Object.FindObjectsOfType(typeof(Camera))) {
+			Vector3 v = c.WorldToViewportPoint(world);
+			if (c.enabled && (c.cullingMask & (1 << go.layer)) != 0 && v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f
+				&& (shownBy == null || v.z < shownBy.WorldToViewportPoint(world).z)) shownBy = c;
+		}
+		return shownBy;
+	}
+
+	/// <summary>An image's colour, where it is not the plain one.</summary>
+	static string Tint(Color c, Color plain)
+	{
+		return c == plain ? "" : string.Format(CultureInfo.InvariantCulture, " colour {0:0.##} {1:0.##} {2:0.##} {3:0.##}", c.r, c.g, c.b, c.a);
 	}
 
 	/// <summary>Some of the rect (its size may be negative) is on the screen.</summary>
@@ -187,7 +226,8 @@ public static class Commands
 		output.WriteLine("level: " + Application.loadedLevelName);
 		foreach (string url in EngineHost.OpenedUrls) output.WriteLine("opened " + url);
 		foreach (GUITexture t in Object.FindObjectsOfType(typeof(GUITexture)))
-			if (t.enabled && OnScreen(t.GetScreenRect())) output.WriteLine("[" + t.name + "]  " + Place(t.GetScreenRect()));
+			if (t.enabled && OnScreen(t.GetScreenRect()))
+				output.WriteLine("[" + t.name + "] " + (t.texture != null ? t.texture.name : "") + Tint(t.color, PLAIN_IMAGE) + "  " + Place(t.GetScreenRect()));
 		foreach (string s in Shown()) output.WriteLine(s);
 	}
 }

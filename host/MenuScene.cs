@@ -41,9 +41,7 @@ static class MenuScene
 		Button<CarBrandAction>(car, "CarBrandButton", 0f, 2f, "Next car");
 		Shift(car, "CarSelectButtonOk", 0f, -8f, "OK", main, MenuShiftMode.Left);
 
-		track.gameObject.AddComponent<ShowTrackThumb>();
 		Scenes.Text(track, "TrackDisplay", 0f, 10f, "").gameObject.AddComponent<TrackDisplay>();
-		Thumbs(track, "BigTrackThumbs", 4f, "{0}BigThumb");
 		Button<TrackAction>(track, "NextTrackButton", 0f, -1f, "Next track");
 		Scenes.Text(track, "RecordLabelDisplay", 0f, -4f, "").gameObject.AddComponent<RecordLabelDisplay>();
 		Scenes.Text(track, "BestTimeDisplay", 0f, -6f, "").gameObject.AddComponent<RecordDisplay>();
@@ -187,10 +185,16 @@ static class MenuScene
 		return start;
 	}
 
-	/// <summary>The chosen track's thumbnail, its handling and record: TrackManagement's children.</summary>
+	/// <summary>
+	/// The chosen track's thumbnail, its handling and record: TrackManagement's children; and its big
+	/// thumbnail, ShowTrackThumb's, beside it. The track panel's OK shifts back to this panel, so both
+	/// show the track just chosen.
+	/// </summary>
 	static void ChosenTrack(Transform panel, float y)
 	{
+		panel.gameObject.AddComponent<ShowTrackThumb>();
 		Thumbs(panel, "TrackThumbs", y, "Track{0}Thumb");
+		Thumbs(panel, "BigTrackThumbs", y + 1.5f, "{0}BigThumb");
 		Scenes.Text(panel, "HandlingDisplay", 0f, y - 4f, "");
 		Scenes.Text(panel, "RecordDisplay", 0f, y - 7f, "");
 	}
@@ -208,7 +212,8 @@ static class MenuScene
 
 /// <summary>
 /// The SDK's own button (its UI, which the stand-in SDK lacks): a touch on its collider sends its
-/// message, with the argument, to the target; without a message it makes a copy of the target.
+/// message, with the argument, to the target; without a message it makes a copy of the target. An
+/// open dialog is modal: only its own buttons answer.
 /// </summary>
 class SdkButton : MonoBehaviour
 {
@@ -221,6 +226,8 @@ class SdkButton : MonoBehaviour
 		RaycastHit hit;
 		if (Input.touchCount == 0 || Input.touches[0].phase != TouchPhase.Began
 			|| !collider.Raycast(Camera.main.ScreenPointToRay(Input.touches[0].position), out hit, float.PositiveInfinity)) return;
+		SfDialog open = (SfDialog)FindObjectOfType(typeof(SfDialog));
+		if (open != null && transform.root != open.transform) return;
 		if (string.IsNullOrEmpty(message)) Instantiate(target);
 		else target.SendMessage(message, argument);
 	}

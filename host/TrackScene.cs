@@ -75,6 +75,11 @@ static class TrackScene
 		Camera upper = Scenes.Cam("UpperCamera", main.transform.position, main.transform.rotation, new Rect(0f, 0.52f, 1f, 0.48f), true);
 		Camera lowerMinimap = Scenes.Cam("LowerMinimapCamera", above, down, new Rect(0.7f, 0.3f, 0.28f, 0.16f), false);
 		Camera upperMinimap = Scenes.Cam("UpperMinimapCamera", above, down, new Rect(0.7f, 0.82f, 0.28f, 0.16f), false);
+		// The split screen's car labels: each half's camera shows its own, no other camera shows any.
+		int upperLabels = 1 << LayerMask.NameToLayer("UpperLabels"), lowerLabels = 1 << LayerMask.NameToLayer("LowerLabels");
+		main.cullingMask = minimap.cullingMask = lowerMinimap.cullingMask = upperMinimap.cullingMask = ~(upperLabels | lowerLabels);
+		lower.cullingMask = ~upperLabels;
+		upper.cullingMask = ~lowerLabels;
 
 		Transform mainHud = Hud("MainHud", false, "");
 		Transform lowerHud = Hud("LowerHud", true, "Lower");
@@ -308,12 +313,17 @@ static class TrackScene
 		CarLabelScript labs = car.AddComponent<CarLabelScript>();
 		labs.label = Scenes.Label(car.transform, "Label", 0f, 0f, "", 16);
 		labs.background = Scenes.Image(car.transform, "LabelBackground", 0f, 0f, Scenes.Tex("label_background")).GetComponent<GUITexture>();
+		// The lower half's camera is rolled the other way round, so its labels are turned over.
 		labs.upperLabel = Scenes.Text(car.transform, "UpperLabel", 0f, 0f, "");
 		labs.upperLabelBack = Scenes.Make("UpperLabelBack", car.transform).transform;
 		Scenes.Shape(labs.upperLabelBack.gameObject, Scenes.Mat("label_back"));
 		labs.lowerLabel = Scenes.Text(car.transform, "LowerLabel", 0f, 0f, "");
+		labs.lowerLabel.transform.localRotation = Quaternion.Euler(0f, 0f, 180f);
 		labs.lowerLabelBack = Scenes.Make("LowerLabelBack", car.transform).transform;
+		labs.lowerLabelBack.localRotation = labs.lowerLabel.transform.localRotation;
 		Scenes.Shape(labs.lowerLabelBack.gameObject, Scenes.Mat("label_back"));
+		labs.upperLabel.gameObject.layer = labs.upperLabelBack.gameObject.layer = LayerMask.NameToLayer("UpperLabels");
+		labs.lowerLabel.gameObject.layer = labs.lowerLabelBack.gameObject.layer = LayerMask.NameToLayer("LowerLabels");
 
 		ColDetect cd = car.AddComponent<ColDetect>();
 		cd.collCollAudio = Scenes.Sound(Scenes.Make("WallHitAudio", car.transform), Scenes.Clip("wall_hit"));

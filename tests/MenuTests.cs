@@ -75,19 +75,19 @@ public class MenuTests : HostTests
 	[Fact]
 	public void TracksCycleWithTheirThumbnails()
 	{
-		Run("tap TimeTrialButton", SHIFT, "tap TimeTrialTrackButton", SHIFT);
+		Run("tap TimeTrialButton", SHIFT);
 		Assert.Contains("[Track1BigThumb]", ScreenText());
+		Run("tap TimeTrialTrackButton", SHIFT);
 		string[] seen = Enumerable.Range(0, 6).Select(i => { Run("tap NextTrackButton"); return Text("TrackDisplay"); }).ToArray();
 		Assert.Equal(new[] { "Track2", "Track3", "Track4", "Track5", "Track6", "Track1" }, seen);
+		Assert.DoesNotContain("Thumb]", ScreenText());
 		Run("tap NextTrackButton", "tap NextTrackButton", "tap CarSelectButtonOk", SHIFT);
 		string screen = ScreenText();
 		Assert.Contains("Track3  (TimeTrialTrackDisplay)", screen);
-		Assert.Single(screen.Split('\n'), l => l.Contains("Thumb]"));
-		Assert.Contains("[TrackTrack3Thumb]", screen);
+		// The panel the choice comes back to shows the chosen track's thumbnails, and no other.
+		Assert.Equal(new[] { "[Track3BigThumb]", "[TrackTrack3Thumb]" }, screen.Split('\n').Where(l => l.Contains("Thumb]")).Select(l => l.Split(' ')[0]).OrderBy(l => l, StringComparer.Ordinal));
 		Run("tap TimeTrialTrackButton", SHIFT);
-		Assert.Contains("[Track3BigThumb]", ScreenText());
 		Assert.Equal("Best time with Beetle on Track3", Text("RecordLabelDisplay"));
-		Assert.DoesNotContain("[Track1BigThumb]", ScreenText());
 	}
 
 	[Fact]

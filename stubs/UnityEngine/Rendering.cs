@@ -14,6 +14,8 @@ namespace UnityEngine
 		public float fieldOfView = 60f;
 		/// <summary>Viewport rect, in fractions of the screen.</summary>
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
+		/// <summary>The layers it shows, a bit a layer.</summary>
+		public int cullingMask = -1;
 
 		/// <summary>The first enabled camera tagged MainCamera on an active object.</summary>
 		public static Camera main {
