@@ -108,7 +108,9 @@ public static class Commands
 		EngineHost.SetTouches(touches.ToArray());
 		Frame();
 		for (float t = EngineHost.FrameTime; t < seconds; t += EngineHost.FrameTime) Frame();
-		EngineHost.SetTouches(Input.touches.Select(t => ids.Contains(t.fingerId) ? new Touch(t.fingerId, t.position, TouchPhase.Ended) : t).ToArray());
+		touches = new List<Touch>(Input.touches);
+		foreach (int id in ids) Lift(touches, id);
+		EngineHost.SetTouches(touches.ToArray());
 		Frame();
 	}
 
@@ -166,6 +168,7 @@ public static class Commands
 		if (moved) EngineHost.SetTouches(touches.ToArray());
 	}
 
+	/// <summary>The finger with that id, if down, lifted (Ended).</summary>
 	static void Lift(List<Touch> touches, int id)
 	{
 		int i = touches.FindIndex(t => t.fingerId == id);
@@ -197,11 +200,13 @@ public static class Commands
 	static Camera ShownBy(GameObject go)
 	{
 		Camera shownBy = null;
-		Vector3 world = go.transform.position;
+		float nearest = float.PositiveInfinity;
 		foreach (Camera c in Object.FindObjectsOfType(typeof(Camera))) {
-			Vector3 v = c.WorldToViewportPoint(world);
-			if (c.enabled && (c.cullingMask & (1 << go.layer)) != 0 && v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f
-				&& (shownBy == null || v.z < shownBy.WorldToViewportPoint(world).z)) shownBy = c;
+			Vector3 v = c.WorldToViewportPoint(go.transform.position);
+			if (c.enabled && (c.cullingMask & (1 << go.layer)) != 0 && v.z > 0f && v.z < nearest && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f) {
+				shownBy = c;
+				nearest = v.z;
+			}
 		}
 		return shownBy;
 	}

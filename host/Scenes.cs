@@ -8,7 +8,8 @@ public static class Scenes
 {
 	public const string MENU = "main_menu_new03";
 	// The project's layers (the scripts hard-code 8, 9 and 15 in their masks); Terrain is named by the host.
-	internal const int CAR = 8, COLLISIONS = 9, MENU_LAYER = 12, OBSTACLE = 15;
+	// 13 and 14: the split screen's car labels, each shown only by its half's camera.
+	internal const int CAR = 8, COLLISIONS = 9, MENU_LAYER = 12, UPPER_LABELS = 13, LOWER_LABELS = 14, OBSTACLE = 15;
 
 	/// <summary>Builds the scene of that name: the menu or a track (TrackScript.getTrackName).</summary>
 	public static void Build(string name)

@@ -76,10 +76,9 @@ static class TrackScene
 		Camera lowerMinimap = Scenes.Cam("LowerMinimapCamera", above, down, new Rect(0.7f, 0.3f, 0.28f, 0.16f), false);
 		Camera upperMinimap = Scenes.Cam("UpperMinimapCamera", above, down, new Rect(0.7f, 0.82f, 0.28f, 0.16f), false);
 		// The split screen's car labels: each half's camera shows its own, no other camera shows any.
-		int upperLabels = 1 << LayerMask.NameToLayer("UpperLabels"), lowerLabels = 1 << LayerMask.NameToLayer("LowerLabels");
-		main.cullingMask = minimap.cullingMask = lowerMinimap.cullingMask = upperMinimap.cullingMask = ~(upperLabels | lowerLabels);
-		lower.cullingMask = ~upperLabels;
-		upper.cullingMask = ~lowerLabels;
+		main.cullingMask = minimap.cullingMask = lowerMinimap.cullingMask = upperMinimap.cullingMask = ~(1 << Scenes.UPPER_LABELS | 1 << Scenes.LOWER_LABELS);
+		lower.cullingMask = ~(1 << Scenes.UPPER_LABELS);
+		upper.cullingMask = ~(1 << Scenes.LOWER_LABELS);
 
 		Transform mainHud = Hud("MainHud", false, "");
 		Transform lowerHud = Hud("LowerHud", true, "Lower");
@@ -322,8 +321,8 @@ static class TrackScene
 		labs.lowerLabelBack = Scenes.Make("LowerLabelBack", car.transform).transform;
 		labs.lowerLabelBack.localRotation = labs.lowerLabel.transform.localRotation;
 		Scenes.Shape(labs.lowerLabelBack.gameObject, Scenes.Mat("label_back"));
-		labs.upperLabel.gameObject.layer = labs.upperLabelBack.gameObject.layer = LayerMask.NameToLayer("UpperLabels");
-		labs.lowerLabel.gameObject.layer = labs.lowerLabelBack.gameObject.layer = LayerMask.NameToLayer("LowerLabels");
+		labs.upperLabel.gameObject.layer = labs.upperLabelBack.gameObject.layer = Scenes.UPPER_LABELS;
+		labs.lowerLabel.gameObject.layer = labs.lowerLabelBack.gameObject.layer = Scenes.LOWER_LABELS;
 
 		ColDetect cd = car.AddComponent<ColDetect>();
 		cd.collCollAudio = Scenes.Sound(Scenes.Make("WallHitAudio", car.transform), Scenes.Clip("wall_hit"));
