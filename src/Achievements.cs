@@ -151,7 +151,7 @@ public class Achievements
 	{
 		currentConfig = cc;
 		lastStanding = Int32.MaxValue; neverPassed = true; wasLastOnce = false;
-		hitObstacle = false; hitOpponent = false;
+		hitObstacle = false; hitOpponent = false; alwaysFirstPos = false;
 		
 		if (cc.gameMode != GameMode.TimeTrial) {
 			switchedCars = new Transform[cc.opponentsNumber + 1];
@@ -162,8 +162,8 @@ public class Achievements
 				elbowedCars[i] = null;
 			}
 			
-			// Only 4-lap quick races start with always-first armed; RecordStanding never clears
-			// it, so it stays as set here.
+			// Only 4-lap quick races start with always-first armed; StartScript clears it at a
+			// lap where another car is level or ahead.
 			if (cc.gameMode == GameMode.QuickRace && cc.lapsNumber == 4) {
 				cc.achievements.alwaysFirstPos = true;
 			}

@@ -269,9 +269,9 @@ public class AiScript : MonoBehaviour {
         //skip car ahead
 		if(Mathf.Abs(steer) < 0.2f)
 		{
-			float diff = Vector3.Dot(passed.position - transform.position, transform.right);
-			// The sign of diff picks the side. Steering only turns that way if the 1.75 lane check
-			// along that side is clear.
+			float diff = Vector3.Dot(transform.position - passed.position, transform.up);
+			// The sign of diff picks the side: this car's side of the passed one's centre. Steering
+			// only turns that way if the 1.75 lane check along that side is clear.
 			if(!Physics.Raycast(front, Mathf.Sign(diff) * transform.up, 1.75f, CARCOLL_LAYER_MASK)) // only check in direction of car target lane
 			{
 				steer = 0.3f * Mathf.Sign(diff);

@@ -274,11 +274,12 @@ public class CarScript : MonoBehaviour {
 		
 		#region Friction Modifiers
         Vector3 relativeVelocity = transform.InverseTransformDirection(rigidbody.velocity);
-        float angle = Vector3.Angle(relativeVelocity, transform.right);
+        float angle = Vector3.Angle(relativeVelocity, Vector3.right);
 
-        // Sideways grip blends from highTireStiff when sliding fully sideways (angle 0 or 180,
-        // factor 1 to low...) to lowTireStiff at angle 90. Example: angle 45 gives factor 0.5, the
-        // midpoint. Medium doubles both ends; Easy keeps the stiffness from Start.
+        // Sideways grip blends from lowTireStiff when rolling straight (angle 0 or 180, factor 1)
+        // to highTireStiff when sliding fully sideways (angle 90, factor 0). Example: angle 45
+        // gives factor 0.5, the midpoint. Medium doubles both ends; Easy keeps the stiffness from
+        // Start.
         if (isAI || currentConfig.difficulty == Difficulty.Hard) {
             swfc.stiffness = Mathf.Lerp(highTireStiff, lowTireStiff, Mathf.Abs((90f - angle) / 90f));
             foreach (Wheel w in wheels) {
@@ -488,8 +489,8 @@ public class CarScript : MonoBehaviour {
 
     /// <summary>
     /// Returns true with wp2's pose if the car's projection onto the wp2→wp1 segment lies inside
-    /// wp2's collider. Otherwise it returns false with the midpoint of wall hits on both sides and
-    /// an identity rotation.
+    /// wp2's collider. Otherwise it returns false with the midpoint of wall hits on both sides (the
+    /// projection itself when a side has no wall) and an identity rotation.
     /// </summary>
     private bool FindReturnPoint(out Vector3 reflipPos, out Quaternion reflipRot) {
         float raiseOffset = 0.5f;
@@ -515,12 +516,11 @@ public class CarScript : MonoBehaviour {
 
         //find middle point between the walls hit on both sides of my car projection
         RaycastHit hitMyProj;   
-        Physics.Raycast(carPosition, carPosition - carProjectionOnRoad, out hitMyProj, Mathf.Infinity, COLL_LAYER_MASK);
+        bool wallMine = Physics.Raycast(carPosition, carPosition - carProjectionOnRoad, out hitMyProj, Mathf.Infinity, COLL_LAYER_MASK);
         RaycastHit hitOther;
-        Physics.Raycast(carPosition, carProjectionOnRoad - carPosition, out hitOther, Mathf.Infinity, COLL_LAYER_MASK);
-        // If either raycast misses, its hit point stays at the zero default and the midpoint moves
-        // toward the origin.
-        reflipPos = (hitOther.point + hitMyProj.point) * 0.5f;
+        bool wallOther = Physics.Raycast(carPosition, carProjectionOnRoad - carPosition, out hitOther, Mathf.Infinity, COLL_LAYER_MASK);
+        // Without a wall on one side, the projection on the road is the return point.
+        reflipPos = wallMine && wallOther ? (hitOther.point + hitMyProj.point) * 0.5f : carProjectionOnRoad;
         reflipRot = Quaternion.identity;
 
         return false;

@@ -52,7 +52,7 @@ public class ColDetect : MonoBehaviour {
 
 						//dot of sum of normals and collider, if surface normals are indicators of walls (they are)
 						//dot will give 1(2) if we are hiting straight, and cca 0 if we are having tangent direction
-						float dotSum = Vector3.Dot(contact.normal.normalized, transform.up.normalized);
+						float dotSum = Vector3.Dot(contact.normal.normalized, transform.right.normalized);
 						// Glancing contacts, with |dot| < 0.97, nudge the car about forward by a
 						// damped angle up to 8°. Its sign is the opposite of the contact's side,
 						// which turns the car away from the wall. Head-on hits are left to the

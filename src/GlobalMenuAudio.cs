@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Holds shared click and shift sources in static fields so menus can play them without a
-/// reference; each enable adds new sources and replaces the statics.
+/// reference; an enable adds new sources and replaces the statics, unless they are already this
+/// object's.
 /// </summary>
 public class GlobalMenuAudio : MonoBehaviour {
 
@@ -13,6 +14,7 @@ public class GlobalMenuAudio : MonoBehaviour {
   public static AudioSource shiftAudio;
  
   void OnEnable() {
+    if (clickAudio && clickAudio.gameObject == gameObject) return;
     Debug.Log("GMAudio: setting up audio sources for clicks");
     clickAudio = gameObject.AddComponent(typeof(AudioSource)) as AudioSource;
     clickAudio.loop = false;

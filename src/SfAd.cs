@@ -231,6 +231,7 @@ public class SfAd : MonoBehaviour
                                     if (customRewards == SfAd.CustomRewards.Required)
                                     {
                                         this.invalid = true;
+                                        if (OnInit!=null) OnInit();
                                         return;
                                     }
                                 }
@@ -462,9 +463,10 @@ public class SfAd : MonoBehaviour
             case enSTATES.STATE_CACHING:
                 Debug.Log(this.gameObject.name+" - caching");
                 // Clearing both flags before Cache keeps a result left over from an earlier
-                // attempt from being taken for this one.
+                // attempt from being taken for this one; a pending cache request is taken up here.
                 _cached = false;
                 _nextCacheProvider = false;
+                _cacheAd = false;
                 Cache ();
             break;
         }

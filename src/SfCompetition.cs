@@ -25,8 +25,8 @@ public class SfCompetition : MonoBehaviour
     public string unlockAchievement;
     
     /// <summary>
-    /// Static caches are built once from the scene loaded at first use and are not rebuilt when
-    /// scenes change, so configs added later are not found.
+    /// Static caches are built at the first use after an SfCompetition awakes, from the scene
+    /// loaded then.
     /// </summary>
     private static Dictionary<string, SfLeaderboardConfig> _lbConfig;  // Leaderboard collection for internal cache
     private static Dictionary<string, SfAchievementConfig> _acConfig;  // Achievement collection for internal cache
@@ -34,8 +34,7 @@ public class SfCompetition : MonoBehaviour
     
     private static Sparrow _sf;                                 //reference to Sparrow SDK
     /// <summary>
-    /// The last SfCompetition to run Awake wins, and destroying any instance clears the reference
-    /// even if another still exists.
+    /// The last SfCompetition to run Awake wins; destroying it clears the reference.
     /// </summary>
     private static SfCompetition _instance = null;
     public static SfCompetition GetInstance()
@@ -52,6 +51,8 @@ public class SfCompetition : MonoBehaviour
     {
         // save instance
         _instance = this;
+        _lbConfig = null;
+        _acConfig = null;
     }
     #endregion
     #region Instance Cleanup
@@ -66,7 +67,7 @@ public class SfCompetition : MonoBehaviour
         {
 
             // remove instance
-            _instance = null;
+            if (_instance == this) _instance = null;
         }
     #endregion
     

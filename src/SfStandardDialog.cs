@@ -104,6 +104,7 @@ public class SfStandardDialog : MonoBehaviour
 	
 	private void SelectionDone()
 	{
+		fireConfirm = fireCancel = processSelection = false;
 		if (destroyWhenDone)
 		{
             #if UNITY_ANDROID

@@ -22,6 +22,7 @@ public class TestActivityWrapper : MonoBehaviour {
             AndroidJavaClass javaObj = new AndroidJavaClass("pl.brasavo.racer.TestActivity");
             Debug.LogError("****************");
             javaMsg = javaObj.CallStatic<string>("getJavaMsg");
+            javaObj.Dispose();
             Debug.LogError("****************");
 		}
 		}

@@ -245,11 +245,29 @@ public class MenuTests : HostTests
 	}
 
 	[Fact]
+	public void StartAdShowsOnceAndACacheRequestAfterItDoesNotShowItOverAndOver()
+	{
+		SfAd ad = new GameObject("StartAd").AddComponent<SfAd>();		// shown at the start
+		ad.placement = "gameover";
+		Run("wait 0.5");
+		Assert.Single(Sdk().events, e => e.StartsWith("sf.adImpression"));
+		ad.CacheAd();
+		Run("wait 120");		// past the blocker's 50 seconds, twice
+		Assert.Single(Sdk().events, e => e.StartsWith("sf.adImpression"));
+	}
+
+	[Fact]
 	public void MenuTracksItsEventAndCompetitionActions()
 	{
 		Assert.Equal(new[] { "main_menu", "sf.showLeaderboards", "sf.showAchievements" }, Sdk().events);
 		Run("key Menu", "wait 0.2");
 		Assert.Equal(6, Sdk().events.Count);
+
+		// Configs are looked up in the scene of the latest SfCompetition: none in the menu, then a board's.
+		Assert.Empty(SfCompetition.GetConfigLeaderboards());
+		new GameObject("weekly").AddComponent<SfLeaderboardConfig>();
+		new GameObject("Leaderboards").AddComponent<SfCompetition>();
+		Assert.True(SfCompetition.GetConfigLeaderboards().ContainsKey("weekly"));
 	}
 
 	class DialogListener : MonoBehaviour
@@ -279,12 +297,23 @@ public class MenuTests : HostTests
 	}
 
 	[Fact]
-	public void StandardDialogShowsNothingWithoutTheDevice()
+	public void StandardDialogShowsNothingWithoutTheDeviceAndTakesEachAnswer()
 	{
 		Run("wait 1");
-		Assert.NotNull(GameObject.Find("RateDialog"));
+		SfStandardDialog rate = GameObject.Find("RateDialog").GetComponent<SfStandardDialog>();
 		Assert.DoesNotContain(Commands.Shown(), s => s.Contains("Rate the game") || s.Contains("Yes"));
 		Assert.Empty(EngineHost.Exceptions);
+
+		// The device's alert answered, the kept dialog shown again, answered again.
+		string heard = "";
+		rate.OnConfirm += () => heard += "confirm ";
+		rate.OnCancel += () => heard += "cancel ";
+		rate.SendMessage("alertButtonClickedEvent", "Yes");
+		Run("wait 1");
+		rate.ShowDialog();
+		rate.SendMessage("alertButtonClickedEvent", "No");
+		Run("wait 1");
+		Assert.Equal("confirm cancel ", heard);
 	}
 
 	[Fact]

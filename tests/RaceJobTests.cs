@@ -333,6 +333,16 @@ public class RaceJobTests : HostTests
 		int wp = car.wpNo;
 		Run("wait 3");
 		Assert.NotEqual(wp, car.wpNo);		// racing on
+
+		// Rolled over on the far straight (its road between z 73 and 87) with no wall beyond it:
+		// put back on the road all the same.
+		Start();
+		Run("tap TimeTrialButton", "wait 2", "tap StartTimeTrialButton", "until GO 10", "drive");
+		Assert.True(Until(() => Player.transform.position.z > 75f && Mathf.Abs(Player.transform.position.x) < 20f, 30f));
+		GameObject.Find("OuterWallNorth").SetActive(false);
+		Player.transform.Rotate(Vector3.right, 180f);
+		Assert.True(Until(() => Upright(Player), 3f));
+		Assert.InRange(Player.transform.position.z, 73f, 87f);
 	}
 
 	// ---- Powerups
@@ -571,24 +581,48 @@ public class RaceJobTests : HostTests
 	}
 
 	[Fact]
+	public void PlayerHittingAWallHeadOnIsLeftAloneAndScrapingItIsTurnedAway()
+	{
+		Start();
+		QuickRace("until GO 10");
+		// Driven at the first straight's outer wall (z -7), its heading from +x towards -z.
+		Func<float> heading = () => Mathf.Atan2(Player.transform.right.z, Player.transform.right.x) * Mathf.Rad2Deg;
+		Action<float, float> into = (x, degrees) => {
+			Player.transform.rotation = Quaternion.AngleAxis(degrees, Vector3.up) * Quaternion.LookRotation(Vector3.up, -Vector3.forward);
+			Player.transform.position = new Vector3(x, Player.transform.position.y, -5.5f);
+			Player.rigidbody.velocity = Player.transform.right * 8f;
+		};
+		into(20f, 90f);
+		Run("wait 1");
+		Assert.Equal(-90f, heading(), 1);
+		into(-15f, 10f);
+		Run("wait 1");
+		Assert.InRange(heading(), -5f, 0f);		// turned back along the wall
+	}
+
+	[Fact]
 	public void AiCarsPassAndBackAway()
 	{
 		Start();
 		QuickRace("until Get ready! 5", "wait 0.1");
 		CarScript[] ai = Cars.Where(c => c.isAI).ToArray();
-		// One car before the grid on the middle of the road, a barrier eighteen metres on; another nose to the outer wall.
+		// One car before the grid on the middle of the road, a barrier eighteen metres on and a little to its -z
+		// side; another nose to the outer wall.
 		ai[0].transform.position = new Vector3(-2f, ai[0].transform.position.y, 0f);
 		ai[0].transform.rotation = Quaternion.LookRotation(Vector3.up, -Vector3.forward);		// upright (its z), its x along the road
-		Object.Instantiate(Race.ts.obstaclePrefabs[1], new Vector3(16f, ai[0].transform.position.y, 0f), Quaternion.identity);
+		Object.Instantiate(Race.ts.obstaclePrefabs[1], new Vector3(16f, ai[0].transform.position.y, -0.5f), Quaternion.identity);
 		ai[1].transform.position = new Vector3(ai[1].transform.position.x, ai[1].transform.position.y, -5.5f);
 		ai[1].transform.rotation = Quaternion.LookRotation(Vector3.up, -Vector3.right);		// its x along -z
 		Run("until GO 5");
 		bool passed = false, backed = false;
+		float passSteer = 0f;
 		Assert.True(Until(() => {
+			if (!passed && ai[0].ai.state == AiState.Passing) passSteer = ai[0].ai.steer;
 			passed |= ai[0].ai.state == AiState.Passing;
 			backed |= ai[1].ai.state == AiState.Retracting && ai[1].ai.throttle < 0f;
 			return passed && backed;
 		}, 3f));
+		Assert.True(passSteer < 0f);		// round the barrier's +z side, away from its centre (the car's up is -z)
 		Assert.True(Until(() => ai[1].wpNo > 0, 10f));		// then drove on round the track
 	}
 

@@ -189,6 +189,13 @@ public class RaceTests : HostTests
 		StartScript start = Race();
 		CarScript[] ai = start.gs.aiCarScripts.Where(c => c != null).ToArray();
 		Assert.Equal(3, ai.Length);
+		// An AI car rolling straight, turned 45 degrees off the road: its tyres grip as they do
+		// rolling straight along it, with the track's low sideways stiffness.
+		Run("wait 1");
+		ai[0].transform.Rotate(Vector3.forward, 45f);
+		ai[0].rigidbody.velocity = ai[0].transform.right * 10f;
+		Commands.Frame();
+		Assert.Equal(TrackScript.LOW_TIRE_STIFF[0] * ai[0].driver.car.grip, ai[0].swfc.stiffness, 2);
 		// The player's car is left alone: each AI car laps the track by itself.
 		for (int s = 0; s < 60 && ai.Any(c => start.lapRecord[c.carNumber] < 2); s++) Run("wait 1");
 		Assert.All(ai, c => Assert.Equal(2, start.lapRecord[c.carNumber]));
@@ -200,7 +207,7 @@ public class RaceTests : HostTests
 	{
 		Commands.Start(null);
 		RaceToGo(0);
-		Run("drive");
+		Run("wait 1.5", "drive");		// a late start: behind the others, then ahead of some
 		HashSet<string> laps = new HashSet<string>(), standings = new HashSet<string>(), deltas = new HashSet<string>();
 		for (int i = 0; i < 3600 && !Race().raceFinished; i++) {
 			GUIText delta = Hud("Timers", "DeltaText");

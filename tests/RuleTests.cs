@@ -114,16 +114,19 @@ public class RuleTests
 	[Fact]
 	public void RaceFlagsDoNotCarryIntoTheNextRace()
 	{
-		CurrentConfig cc = Config(GameMode.QuickRace, CurrentConfig.MAX_OPP_NUMBER, 3);
+		// A 4-lap race (always-first armed, never cleared at a lap) lost: hit, passed, last once.
+		CurrentConfig cc = Config(GameMode.QuickRace, CurrentConfig.MAX_OPP_NUMBER, 4);
 		Achievements a = cc.achievements;
 		a.hitObstacle = true;
-		foreach (int s in new[] { 1, 2 }) a.RecordStanding(s);
+		foreach (int s in new[] { 1, 2, 6 }) a.RecordStanding(s);
 		a.FinishedRace(Track.Track1, CarBrand.Beetle, 1, 60f);
 
-		a.InitRaceSettings(cc);		// the next race: no hits, never passed
+		cc.lapsNumber = 3;
+		a.InitRaceSettings(cc);		// the next race, of 3 laps: no hits, never passed, never last
 		foreach (int s in new[] { 3, 1 }) a.RecordStanding(s);
 		a.FinishedRace(Track.Track2, CarBrand.Beetle, 0, 60f);
 		AssertUnlocked(a, true, Achievement.avoid_obstacles, Achievement.never_passed);
+		AssertUnlocked(a, false, Achievement.always_the_first, Achievement.last_first);
 	}
 
 	[Fact]
