@@ -1,8 +1,9 @@
-// What the tests that drive the host share: saved numbers read in the invariant culture, and a
-// prefs file of their own for the tests that start the host again on what it saved.
+// What the tests that drive the host share: saved numbers read in the invariant culture, a prefs
+// file of their own for the tests that start the host again on what it saved, and a car's heading.
 using System;
 using System.Globalization;
 using System.IO;
+using UnityEngine;
 
 public abstract class HostTests : IDisposable
 {
@@ -14,4 +15,7 @@ public abstract class HostTests : IDisposable
 	}
 
 	public void Dispose() { File.Delete(prefsPath); }
+
+	/// <summary>The car's driving direction (its x), in degrees from +x towards +z.</summary>
+	protected static float Heading(CarScript cs) { return Mathf.Atan2(cs.transform.right.z, cs.transform.right.x) * Mathf.Rad2Deg; }
 }

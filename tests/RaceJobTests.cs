@@ -586,7 +586,6 @@ public class RaceJobTests : HostTests
 		Start();
 		QuickRace("until GO 10");
 		// Driven at the first straight's outer wall (z -7), its heading from +x towards -z.
-		Func<float> heading = () => Mathf.Atan2(Player.transform.right.z, Player.transform.right.x) * Mathf.Rad2Deg;
 		Action<float, float> into = (x, degrees) => {
 			Player.transform.rotation = Quaternion.AngleAxis(degrees, Vector3.up) * Quaternion.LookRotation(Vector3.up, -Vector3.forward);
 			Player.transform.position = new Vector3(x, Player.transform.position.y, -5.5f);
@@ -594,10 +593,10 @@ public class RaceJobTests : HostTests
 		};
 		into(20f, 90f);
 		Run("wait 1");
-		Assert.Equal(-90f, heading(), 1);
+		Assert.Equal(-90f, Heading(Player), 1);
 		into(-15f, 10f);
 		Run("wait 1");
-		Assert.InRange(heading(), -5f, 0f);		// turned back along the wall
+		Assert.InRange(Heading(Player), -5f, 0f);		// turned back along the wall
 	}
 
 	[Fact]

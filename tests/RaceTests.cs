@@ -62,8 +62,6 @@ public class RaceTests : HostTests
 		Assert.Contains("QuickRace ranking", Screen());
 	}
 
-	static float Heading(CarScript cs) { return Mathf.Atan2(cs.transform.right.z, cs.transform.right.x) * Mathf.Rad2Deg; }
-
 	static float Seconds(string mss)
 	{
 		string[] p = mss.Split(':');
