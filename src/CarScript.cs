@@ -227,8 +227,6 @@ public class CarScript : MonoBehaviour {
     }
 
 	private void FixedUpdate() {
-        float FFUTime = Time.realtimeSinceStartup;
-
 		#region Normal things
         if (disengaged) return;
         if (!isAI) {
@@ -329,8 +327,7 @@ public class CarScript : MonoBehaviour {
             // transform.up, so steering also comes from where the force is applied.
             Vector3 wfDir = Vector3.Normalize(transform.right + transform.up * steer);
             Vector3 placeToDriveVector = transform.position + transform.right * frontWheels[0].localPosition.x;
-            rigidbody.AddForceAtPosition(wfDir * addedForceMag * 1.0f, placeToDriveVector);
-            float vells = rigidbody.velocity.magnitude;
+            rigidbody.AddForceAtPosition(wfDir * addedForceMag, placeToDriveVector);
 
             if (Mathf.Abs(steer) > STEER_TRIGGER)
                 ApplySteering(relativeVelocity, steer);

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using UnityEngine;
 
 /// <summary>
@@ -222,14 +221,12 @@ public class InputScript : MonoBehaviour
     
     public float GetSteer()
     {
-        float steeringPower = CurrentSteeringPower();
-        return steeringPower;
+        return CurrentSteeringPower();
     }
     
 	private float CurrentSteeringPower()
 	{
-		float steeringPower = Input.acceleration.y;
-		steeringPower = -1f * Input.acceleration.x;
+		float steeringPower = -1f * Input.acceleration.x;
 		// While reversing, the touch steering set on the down button is taken away from the tilt
 		// value.
 		if (throttle == -1f)
@@ -308,10 +305,6 @@ public class InputScript : MonoBehaviour
         {
             if (!Application.isEditor && concOutput != null) {
                 Debug.Log("---- CarDust: Submitting score and ghost to Scoreloop.");
-
-                byte[] bytes = new byte[concOutput.Length];
-                Encoding.ASCII.GetBytes(concOutput.ToCharArray(), 0, concOutput.Length, bytes, 0);
-                
             }
             if (!Application.isEditor) {
                 Debug.Log("---- CarDust: Unlocking achievements in SL.");

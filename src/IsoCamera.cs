@@ -46,10 +46,7 @@ public class IsoCamera : CarCameraBase {
 			_offset.y = 0;
 			_offset.z = dz;
 			
-			Vector3 _pos = target.position + _offset + Vector3.up * height;
-		
-
-			transform.position = _pos;
+			transform.position = target.position + _offset + Vector3.up * height;
 			// Aims leadBy units ahead of the car so more road in front is visible.
 			transform.LookAt(target.position + target.right * leadBy);
 		}

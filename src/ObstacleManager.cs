@@ -20,8 +20,6 @@ public class ObstacleManager {
       usedWps[i] = false;
     }
     
-    float start = Time.realtimeSinceStartup;
-    
     // Load a list of allowed waypoint indices for each obstacle type
     for (int j = 0; j < obstaclePrefabs.Length; j++) {
       int allowedCount = 0, k = 0;
@@ -70,7 +68,7 @@ public class ObstacleManager {
 
     usedWps[posIndex] = true;
     
-    GameObject obstacle = (GameObject)Object.Instantiate(obstaclePrefab, posVector, wp.transform.rotation);
+    Object.Instantiate(obstaclePrefab, posVector, wp.transform.rotation);
   }
 
 }

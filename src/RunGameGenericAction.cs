@@ -21,14 +21,10 @@ public abstract class RunGameGenericAction : MenuShiftAction {
 
 			Camera.mainCamera.enabled = false;
 			GameObject.Find("BlankCamera").camera.enabled = true;
-			int i=0;
-
-			i++;
-		
 			// Sleeping blocks the main thread for one second to let the orientation change take
 			// effect before the scene load.
 			if(currentConfig.orientation != Screen.orientation) {
-				Debug.Log(" ########################## U1.2: setting chosen race orientation. Attempt "+i);
+				Debug.Log(" ########################## U1.2: setting chosen race orientation. Attempt 1");
 				Screen.orientation = currentConfig.orientation;
 				Debug.Log(" ########################## Waiting START");
 				System.Threading.Thread.Sleep(1000);

@@ -222,7 +222,6 @@ public class StartScript : MonoBehaviour
         finish = new Finish(currentConfig, this, gs.wps, gameOverAdGO);
         checkpoint = new Checkpoint(carsNo, mh);
         
-        TrackScript ts = transform.GetComponent<TrackScript>();
         // Time trials get no powerups or obstacles. Easy gets no obstacles, Medium manages 1 and
         // harder levels manage 3.
         if (currentConfig.gameMode != GameMode.TimeTrial) {

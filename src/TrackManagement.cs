@@ -27,7 +27,6 @@ public class TrackManagement : ContentManagement {
 	
 	public void ShowTrackRecordDisplay() {
 		bool car = (!Car.isAvailable(currentConfig) || !TrackScript.isAvailable(currentConfig));
-		bool used = Car.isLocked(currentConfig) || TrackScript.isLocked(currentConfig);
 		bool isCarUsed = Car.isLocked(currentConfig);
 		bool isTrackUsed = TrackScript.isLocked(currentConfig);
 		
