@@ -108,7 +108,7 @@ public class GridScript : MonoBehaviour {
 		ghostGameObject.transform.localScale = Vector3.one;
 		ghostGameObject.name = "Ghost";
 		ghostGameObject.transform.Rotate(Vector3.right, 270f);
-		GhostScript ghostScript = ghostGameObject.gameObject.AddComponent(typeof(GhostScript)) as GhostScript;
+		GhostScript ghostScript = ghostGameObject.AddComponent(typeof(GhostScript)) as GhostScript;
 		// A null track gives a ghost that does not play anything.
 		if(track != null) {
 			ghostScript.play = true;
@@ -203,7 +203,7 @@ public class GridScript : MonoBehaviour {
 			if(currentConfig.HasGhost()) {
 				if(currentConfig.remoteGhost) Debug.Log("CarDust GridScript - loading remote ghost");
 				// The ghost takes the player's grid slot and overlaps the player car at the start.
-				ghostCar = SetupGhostCar(positions[0].transform, currentConfig.LoadGhost() , (CarBrand)currentConfig.car);
+				ghostCar = SetupGhostCar(positions[0].transform, currentConfig.LoadGhost() , currentConfig.car);
 				start.mh.UpdateGhost(true, currentConfig.LoadTopTime());
 			} else {
 				start.mh.UpdateGhost(false, 0f);

@@ -402,12 +402,12 @@ public class MainHud : MonoBehaviour
 
 		// The countdown text may already be destroyed after GO!, and this check covers that.
 		if (countdown != null) {
-            countdown.guiText.enabled = !show;
+            countdown.enabled = !show;
 		}
 		// The label is shown again only while the countdown is still running. CountDown disables
 		// it at GO!.
 		if (currentCountdown > 0) {
-            countdownLabel.guiText.enabled = !show;
+            countdownLabel.enabled = !show;
 		}
     }
 

@@ -89,7 +89,7 @@ public class MenuShiftAction : ClickableGenericAction {
             currentConfig.executingMenuAction = true;
             // Symmetric ease: at cnt=-15 cf=0, at cnt=0 cf=0.5, and cnt>0 mirrors it to reach 1 at
             // cnt=15; e.g. cnt=-5 gives (2/3)^4*0.5≈0.099.
-            float cf = Mathf.Pow(1f - Mathf.Abs((((float)cnt) / (float)HALF_LENGTH)), 4f) * 0.5f;
+            float cf = Mathf.Pow(1f - Mathf.Abs((float)cnt / HALF_LENGTH), 4f) * 0.5f;
             if (cnt > 0) cf = 1f - cf;
             if (mode == MenuShiftMode.Right) {
                 originPlane.position = Vector3.Lerp(CENTRAL_POSITION, LEFT_POSITION, cf);
@@ -98,13 +98,13 @@ public class MenuShiftAction : ClickableGenericAction {
                 if (cnt <= HALF_LENGTH)
                     targetPlane.position = Vector3.Lerp(RIGHT_POSITION, LEFT_OFFSET, cf);
                 else
-                    targetPlane.position = Vector3.Lerp(LEFT_OFFSET, CENTRAL_POSITION, (float)(cnt - HALF_LENGTH) / (float)OFFSET_LENGTH);
+                    targetPlane.position = Vector3.Lerp(LEFT_OFFSET, CENTRAL_POSITION, (float)(cnt - HALF_LENGTH) / OFFSET_LENGTH);
             } else {
                 originPlane.position = Vector3.Lerp(CENTRAL_POSITION, RIGHT_POSITION, cf);
                 if (cnt <= HALF_LENGTH)
                     targetPlane.position = Vector3.Lerp(LEFT_POSITION, RIGHT_OFFSET, cf);
                 else
-                    targetPlane.position = Vector3.Lerp(RIGHT_OFFSET, CENTRAL_POSITION, (float)(cnt - HALF_LENGTH) / (float)OFFSET_LENGTH);
+                    targetPlane.position = Vector3.Lerp(RIGHT_OFFSET, CENTRAL_POSITION, (float)(cnt - HALF_LENGTH) / OFFSET_LENGTH);
             }
             
             // Now move the title

@@ -120,8 +120,8 @@ public class JetPowerup : PowerupBase {
   
   void StartJetting() {
     for (int i = 0; i < SPECTRE_LENGTH; i++) {
-      spectres[i].transform.position = transform.position;
-      spectres[i].transform.rotation = transform.rotation;
+      spectres[i].position = transform.position;
+      spectres[i].rotation = transform.rotation;
     }
     
     if (!cs.isAI) {
@@ -149,8 +149,8 @@ public class JetPowerup : PowerupBase {
       }
       
       if (defTrans > 0f) {
-        spectres[posCnt].transform.position = transform.position;
-        spectres[posCnt].transform.rotation = transform.rotation;
+        spectres[posCnt].position = transform.position;
+        spectres[posCnt].rotation = transform.rotation;
       
         spectres[posCnt].renderer.material.color = new Color(1f, 1f, 1f, defTrans);
       

@@ -8,7 +8,7 @@ public abstract class RunGameGenericAction : MenuShiftAction {
     public void LoadCurrentGame () {
         PlayerPrefs.Save();
             
-        StartShifting(transform.root, (Transform)targetMenu, mode);
+        StartShifting(transform.root, targetMenu, mode);
     }
 
     /// <summary>

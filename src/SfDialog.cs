@@ -49,7 +49,7 @@ public class SfDialog : MonoBehaviour
             // if the go exists and is a root parent (so that we don't message the
             // same object more than once
             if (go && go.transform.parent == null) {
-                    go.gameObject.BroadcastMessage (msg, SendMessageOptions.DontRequireReceiver);
+                    go.BroadcastMessage (msg, SendMessageOptions.DontRequireReceiver);
                 }
             }
     }
