@@ -164,7 +164,7 @@ public class Achievements
 			
 			// Only 4-lap quick races start with always-first armed; StartScript clears it at a
 			// lap where another car is level or ahead.
-			if (cc.gameMode == GameMode.QuickRace && cc.lapsNumber == 4) {
+			if (cc.gameMode == GameMode.QuickRace && cc.lapsNumber == CurrentConfig.MAX_LAPS_NUMBER) {
 				cc.achievements.alwaysFirstPos = true;
 			}
 		}

@@ -262,7 +262,7 @@ public class InputScript : MonoBehaviour
 		
 		// Values between -0.1 and 0.1 count as no tilt. The sign is then flipped to suit the tilt
 		// axis.
-		if (steeringPower < STEER_GRAVITY && steeringPower > -0.1f) {
+		if (steeringPower < STEER_GRAVITY && steeringPower > -STEER_GRAVITY) {
 			steeringPower = 0f;
 		}
 		steeringPower = -1f * steeringPower;
@@ -301,7 +301,7 @@ public class InputScript : MonoBehaviour
 
         // The finish screen only reacts to a touch after 2 seconds, so a touch still held from
         // racing does not close it.
-        if (playerCs.start.raceFinished && (Time.time - playerCs.start.raceFinishTime > 2.0f) && (Input.touchCount > 0))
+        if (playerCs.start.raceFinished && (Time.time - playerCs.start.raceFinishTime > CurrentConfig.DELAY_AFTER_FINISH) && (Input.touchCount > 0))
         {
             if (!Application.isEditor && concOutput != null) {
                 Debug.Log("---- CarDust: Submitting score and ghost to Scoreloop.");

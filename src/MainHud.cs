@@ -520,7 +520,7 @@ public class MainHud : MonoBehaviour
 		if (isFinal) {
 			// Invoke finds the method by name, so renaming ConcatTapHint silently stops the hint.
 			// The two-second delay holds it back.
-			Invoke ("ConcatTapHint", 2f);
+			Invoke ("ConcatTapHint", CurrentConfig.DELAY_AFTER_FINISH);
 		}
 	}
 
@@ -555,7 +555,7 @@ public class MainHud : MonoBehaviour
 			ConcatRemoteBest(namesSpace);
         }
 
-		Invoke ("ConcatTapHint", 2f);
+		Invoke ("ConcatTapHint", CurrentConfig.DELAY_AFTER_FINISH);
 	}
 
 	//all these rankingTimes are IN SECONDS:

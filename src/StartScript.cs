@@ -227,7 +227,7 @@ public class StartScript : MonoBehaviour
         if (currentConfig.gameMode != GameMode.TimeTrial) {
             powerupManager = new PowerupManager(this, gs.wps);
             if (currentConfig.difficulty != Difficulty.Easy) {
-                int manage_no = currentConfig.difficulty == Difficulty.Medium ? 1 : 3;
+                int manage_no = currentConfig.difficulty == Difficulty.Medium ? 1 : CurrentConfig.OBSTACLE_NUMBER;
                 obstacleManager = new ObstacleManager(gs.wps, gs.wpScripts, ts.obstaclePrefabs, manage_no);
             }
         }
