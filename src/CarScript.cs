@@ -627,8 +627,8 @@ public class CarScript : MonoBehaviour {
     private void Update() {
         if (!isAI) {
             if (start.raceFinished) {
-                float reflipTime = start.totalTime[carNumber];
-                myHud.timer.text = string.Format("{00}:{1:00.00}", (int)reflipTime / 60, reflipTime % 60.0f);
+                float raceTime = start.totalTime[carNumber];
+                myHud.timer.text = string.Format("{00}:{1:00.00}", (int)raceTime / 60, raceTime % 60.0f);
             } else if (!disengaged) {
                 // In Challenge mode the timer waits until raceStartTime is set.
                 if ((start.currentConfig.gameMode != GameMode.Challenge) || start.raceStartTime > 0) {

@@ -167,16 +167,16 @@ public class MainHud : MonoBehaviour
 			// viewport units.
 			standingLabel.transform.Translate (0, -Camera.mainCamera.ScreenToViewportPoint (standingLabelSize).y * 0.5f, 0f);
 		}
-		Vector3 pxlPosStanding = Camera.mainCamera.ViewportToScreenPoint (standingLabel.transform.position);
+		Vector3 pxlPosStandingLabel = Camera.mainCamera.ViewportToScreenPoint (standingLabel.transform.position);
 
 		// Standing shares the lap value's x, so both values line up in one column.
-		Vector3 pxlPosStandingLabel2 = new Vector3 (pxlPosLapLabel.x + lapLabelSize.x * 1.5f, pxlPosStanding.y, pxlPosStanding.z);
-		standing.transform.position = Camera.mainCamera.ScreenToViewportPoint (pxlPosStandingLabel2);
+		Vector3 pxlPosStanding = new Vector3 (pxlPosLapLabel.x + lapLabelSize.x * 1.5f, pxlPosStandingLabel.y, pxlPosStandingLabel.z);
+		standing.transform.position = Camera.mainCamera.ScreenToViewportPoint (pxlPosStanding);
 
 
 		Vector3 pxlPosTimer = Camera.mainCamera.ViewportToScreenPoint (timer.transform.position);
 		// Delta goes one label height below standing, at the timer's x.
-		Vector3 pxlPosDelta = new Vector3 (pxlPosTimer.x, pxlPosStanding.y - standingLabelSize.y, pxlPosTimer.z);
+		Vector3 pxlPosDelta = new Vector3 (pxlPosTimer.x, pxlPosStandingLabel.y - standingLabelSize.y, pxlPosTimer.z);
 		delta.transform.position = Camera.mainCamera.ScreenToViewportPoint (pxlPosDelta);
 
 
@@ -209,7 +209,7 @@ public class MainHud : MonoBehaviour
 		inGameButton.guiTexture.pixelInset = new Rect (-methodButtonSize * 2, methodButtonSize, methodButtonSize * 4, methodButtonSize * 4);
 		bigInGameButton.guiTexture.pixelInset = new Rect (-methodButtonSize * 2, methodButtonSize, methodButtonSize * 4, methodButtonSize * 4);
 		
-		pauseButton.guiTexture.pixelInset = new Rect (pxlPosLapLabel.x, pxlPosStanding.y - standingLabelSize.y - methodButtonSize, methodButtonSize, methodButtonSize);
+		pauseButton.guiTexture.pixelInset = new Rect (pxlPosLapLabel.x, pxlPosStandingLabel.y - standingLabelSize.y - methodButtonSize, methodButtonSize, methodButtonSize);
 
 		altDownLeftButton.guiTexture.pixelInset = new Rect (0, 0, methodButtonSize, methodButtonSize);
 		altDownRightButton.guiTexture.pixelInset = new Rect (-methodButtonSize, 0, methodButtonSize, methodButtonSize);

@@ -222,13 +222,13 @@ public class StartScript : MonoBehaviour
         finish = new Finish(currentConfig, this, gs.wps, gameOverAdGO);
         checkpoint = new Checkpoint(carsNo, mh);
         
-        // Time trials get no powerups or obstacles. Easy gets no obstacles, Medium manages 1 and
-        // harder levels manage 3.
+        // Time trials get no powerups or obstacles. Easy gets no obstacles, Medium gets 1 and
+        // harder levels get OBSTACLE_NUMBER.
         if (currentConfig.gameMode != GameMode.TimeTrial) {
             powerupManager = new PowerupManager(this, gs.wps);
             if (currentConfig.difficulty != Difficulty.Easy) {
-                int manage_no = currentConfig.difficulty == Difficulty.Medium ? 1 : CurrentConfig.OBSTACLE_NUMBER;
-                obstacleManager = new ObstacleManager(gs.wps, gs.wpScripts, ts.obstaclePrefabs, manage_no);
+                int numberOfObstacles = currentConfig.difficulty == Difficulty.Medium ? 1 : CurrentConfig.OBSTACLE_NUMBER;
+                obstacleManager = new ObstacleManager(gs.wps, gs.wpScripts, ts.obstaclePrefabs, numberOfObstacles);
             }
         }
 

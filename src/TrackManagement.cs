@@ -27,13 +27,13 @@ public class TrackManagement : ContentManagement {
 	
 	public void ShowTrackRecordDisplay() {
 		bool car = (!Car.isAvailable(currentConfig) || !TrackScript.isAvailable(currentConfig));
-		bool isCarUsed = Car.isLocked(currentConfig);
-		bool isTrackUsed = TrackScript.isLocked(currentConfig);
+		bool isCarLocked = Car.isLocked(currentConfig);
+		bool isTrackLocked = TrackScript.isLocked(currentConfig);
 		
 		// Lock messages take precedence over the best time.
-		if(isCarUsed && !isTrackUsed) recordDisplay.text = "Win Tournament to unlock the car";
-		else if(!isCarUsed && isTrackUsed) recordDisplay.text = "Win Tournament to unlock the track";
-		else if (isCarUsed && isTrackUsed) recordDisplay.text = "Win Tournament to unlock both";
+		if(isCarLocked && !isTrackLocked) recordDisplay.text = "Win Tournament to unlock the car";
+		else if(!isCarLocked && isTrackLocked) recordDisplay.text = "Win Tournament to unlock the track";
+		else if (isCarLocked && isTrackLocked) recordDisplay.text = "Win Tournament to unlock both";
 		else if(currentConfig.HasGhost()) {
 			// Minutes and seconds from the top time, e.g. 125.5 gives 2:05.50.
 			recordDisplay.text = "Best time: "+string.Format("{00}:{1:00.00}", (int)(currentConfig.LoadTopTime() / 60.0f), currentConfig.LoadTopTime() % 60.0f);
