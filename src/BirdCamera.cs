@@ -47,12 +47,10 @@ public class BirdCamera : CarCameraBase {
             newFOV = Mathf.Lerp(prevFOV, newFOV, 3f * Time.deltaTime);
             camera.fieldOfView = newFOV;
 
-            float tzoom = distance;
-
             currentDir = Vector3.Lerp(prevDir, target.right, Time.deltaTime);
 
             Vector3 wpos = target.position + Vector3.up * height;
-            Vector3 dpos = wpos - currentDir * tzoom;
+            Vector3 dpos = wpos - currentDir * distance;
             // Keeps the camera at target height so the heading's vertical part does not tilt it.
             dpos.y = wpos.y;
             transform.position = dpos - target.right * 2f;
