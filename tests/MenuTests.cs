@@ -1,4 +1,4 @@
-// The menu's and the SDK's jobs (issue 6), run through the host's commands as a person types them.
+// The menu's and the SDK's jobs, run through the host's commands as a person types them.
 using System;
 using System.Globalization;
 using System.IO;

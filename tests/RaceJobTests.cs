@@ -1,4 +1,4 @@
-// The race jobs of issue 5, run from the menu through the host's commands as a person types them:
+// The race jobs, run from the menu through the host's commands as a person types them:
 // tournament, split screen, in-race menu, wrong way and reflip, powerups, obstacles and
 // collisions, cameras, labels and the cars' effects.
 using System;

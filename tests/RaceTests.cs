@@ -1,4 +1,4 @@
-// Job tests of the quick race and the time trial (issue 4), run as the host runs them: the menu's
+// Job tests of the quick race and the time trial, run as the host runs them: the menu's
 // scene from Commands.Start, then a person's commands through Commands.Execute.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Rule tests of the game's scoring: achievements, the tournament, checkpoints, sudden death and
-// waypoints, run on the engine stand-in with the game's own objects (issue 3).
+// waypoints, run on the engine stand-in with the game's own objects.
 using System;
 using System.Globalization;
 using System.Linq;
